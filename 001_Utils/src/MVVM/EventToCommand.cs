@@ -1,0 +1,6 @@
+namespace Utils.MVVM
+{
+    public class EventToCommand
+    {
+    }
+}
