@@ -1,0 +1,7 @@
+namespace Utils.MVVM
+{
+    public interface IThreadSafe
+    {
+        object ObjectForLock { get; }
+    }
+}

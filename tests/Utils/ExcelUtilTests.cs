@@ -1,0 +1,82 @@
+using System;
+using System.Data;
+using System.IO;
+using Utils;
+using Xunit;
+
+namespace Tests.Utils
+{
+    public class ExcelUtilTests : IDisposable
+    {
+        private readonly string _path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+
+        public ExcelUtilTests()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Columns.Add("Count");
+            table.Rows.Add("a", "1");
+            table.Rows.Add("b, \"quoted\"", "2");
+            table.Rows.Add("", "3");
+            table.Rows.Add("", "");
+            table.Rows.Add("", "");
+            Assert.True(ExcelUtil.Export(table, _path, "Data"));
+        }
+
+        public void Dispose()
+        {
+            File.Delete(_path);
+        }
+
+        [Fact]
+        public void ExportedSheetIsListedAndImportedWithoutTrailingEmptyRows()
+        {
+            Assert.Equal(new[] { "Data" }, ExcelUtil.GetSheets(_path));
+
+            int columnCount, rowCount;
+            DataTable table = ExcelUtil.Import(_path, 0, 10, 100, out columnCount, out rowCount);
+
+            Assert.Equal(2, columnCount);
+            Assert.Equal(5, rowCount);
+            Assert.Equal(new[] { "A", "B" }, ExcelUtil.GetColumns(table));
+            Assert.Equal(3, ExcelUtil.GetRowCount(table));
+            Assert.Equal(2, ExcelUtil.GetRowCount(table, "A"));
+            Assert.Equal("b, \"quoted\"", ExcelUtil.GetData(table, "A", 2));
+            Assert.Equal("3", ExcelUtil.GetData(table, "B", 3));
+            Assert.Equal(string.Empty, ExcelUtil.GetData(table, "C", 1));
+            Assert.Equal(string.Empty, ExcelUtil.GetData(table, "A", 4));
+        }
+
+        [Fact]
+        public void ImportStopsAtTheGivenColumnAndRowCounts()
+        {
+            int columnCount, rowCount;
+            DataTable table = ExcelUtil.Import(_path, 0, 1, 2, out columnCount, out rowCount);
+
+            Assert.Equal(new[] { "A" }, ExcelUtil.GetColumns(table));
+            Assert.Equal(2, table.Rows.Count);
+        }
+
+        [Fact]
+        public void ImportOfAMissingFileGivesNull()
+        {
+            int columnCount, rowCount;
+            Assert.Null(ExcelUtil.Import(_path + ".missing.xls", 0, 10, 100, out columnCount, out rowCount));
+            Assert.Null(ExcelUtil.GetSheets(_path + ".missing.xls"));
+        }
+
+        [Fact]
+        public void ImportByOfficeReadsTheSheetThroughExcel()
+        {
+            int columnCount, rowCount;
+            DataTable table = ExcelUtil.ImportByOffice(_path, 0, 10, 3, out columnCount, out rowCount);
+
+            Assert.Equal(2, columnCount);
+            Assert.Equal(5, rowCount);
+            Assert.Equal(new[] { "A", "B" }, ExcelUtil.GetColumns(table));
+            Assert.Equal(3, table.Rows.Count);
+            Assert.Equal("b, \"quoted\"", ExcelUtil.GetData(table, "A", 2));
+            Assert.Equal("3", ExcelUtil.GetData(table, "B", 3));
+        }
+    }
+}
