@@ -35,17 +35,14 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Quit()
         {
-            Workbooks.Clear();
         }
     }
 
     public class Workbooks
     {
-        private readonly List<Workbook> _workbooks = new List<Workbook>();
-
         public Workbook Open(string fileName)
         {
-            var workbook = new Workbook(this);
+            var workbook = new Workbook();
             using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 IWorkbook book = WorkbookFactory.Create(stream);
@@ -69,7 +66,6 @@ namespace Microsoft.Office.Interop.Excel
                     workbook.Sheets.Insert(workbook.Sheets.Count, new Worksheet(workbook, rows));
                 }
             }
-            _workbooks.Add(workbook);
             return workbook;
         }
 
@@ -78,30 +74,16 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public Workbook Add(object template)
         {
-            var workbook = new Workbook(this);
+            var workbook = new Workbook();
             workbook.Sheets.Insert(0, new Worksheet(workbook, new List<List<string>>()));
-            _workbooks.Add(workbook);
             return workbook;
-        }
-
-        internal void Remove(Workbook workbook)
-        {
-            _workbooks.Remove(workbook);
-        }
-
-        internal void Clear()
-        {
-            _workbooks.Clear();
         }
     }
 
     public class Workbook
     {
-        private readonly Workbooks _owner;
-
-        internal Workbook(Workbooks owner)
+        internal Workbook()
         {
-            _owner = owner;
             Sheets = new Sheets();
         }
 
@@ -134,7 +116,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Close(object saveChanges, object fileName, object routeWorkbook)
         {
-            _owner.Remove(this);
         }
     }
 
