@@ -175,7 +175,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Copy(object before)
         {
             var target = (Worksheet)before;
-            var copy = new Worksheet(target._workbook, Values.Select(r => new List<string>(r)).ToList());
+            var copy = new Worksheet(target._workbook, Values);
             target._workbook.Sheets.Insert(target._workbook.Sheets.IndexOf(target), copy);
         }
 
