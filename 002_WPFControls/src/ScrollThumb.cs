@@ -2,6 +2,7 @@ using System;
 
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using WPF.Controls.Helpers;
 
 namespace WPF.Controls
@@ -122,6 +123,12 @@ namespace WPF.Controls
                     Canvas.SetTop(this, viewport.Top * parent.ActualHeight / child.Height);
                 }
             }
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            new ViewBoxDragMoveHelper(this).StartDragMove();
         }
 
         /// <summary>
