@@ -47,6 +47,7 @@ namespace USB
                 if (!safeFileHandle.IsInvalid)
                 {
                     this.fileHandle = safeFileHandle.DangerousGetHandle();
+                    safeFileHandle.SetHandleAsInvalid();
                     _isOpend = true;
                     return true;
                 }

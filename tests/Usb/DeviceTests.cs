@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using System.Text;
+using USB;
+using Xunit;
+
+namespace Tests.Usb
+{
+    public class DeviceTests
+    {
+        private static readonly byte[] Command = Encoding.ASCII.GetBytes("~S,STATUS\r\n");
+        private static readonly byte[] Reply = Encoding.ASCII.GetBytes("READY");
+
+        [Fact]
+        public void SimpleUsbDeviceSendsACommandAndReadsTheReply()
+        {
+            using (var printer = new PseudoTerminal())
+            {
+                var device = new SimpleUsbDevice(printer.SlavePath);
+                printer.Send(Reply);
+
+                Assert.Equal(Reply, device.WriteAndRead(Command));
+                Assert.Equal(Command, printer.Receive(Command.Length));
+                Assert.Null(device.Read());
+                device.Close();
+            }
+            Assert.False(new SimpleUsbDevice("/dev/no-such-printer").Open());
+        }
+
+        [Fact]
+        public void UsbDeviceCppSendsACommandAndReadsTheReply()
+        {
+            using (var printer = new PseudoTerminal())
+            {
+                var device = new UsbDevice_CPP(printer.SlavePath);
+                printer.Send(Reply);
+
+                Assert.Equal(Reply, device.WriteAndRead(Command, 1000));
+                Assert.Equal(Command, printer.Receive(Command.Length));
+                Assert.Null(device.Read(100));
+                device.Close();
+            }
+            Assert.False(new UsbDevice_CPP("/dev/no-such-printer").Open());
+        }
+
+        [Fact]
+        public void PtPrintUsbDeviceSendsThroughTheLibraryByPath()
+        {
+            using (var printer = new PseudoTerminal())
+            {
+                var device = new PtPrintUsbDevice(printer.SlavePath);
+                Assert.True(device.Write(Command));
+                Assert.Equal(Command, printer.Receive(Command.Length));
+
+                printer.Send(Reply);
+                byte[] answer = device.WriteAndRead(Command);
+                // The reply fills the start of the 100 bytes the device hands the library.
+                Assert.Equal(100, answer.Length);
+                Assert.Equal(Reply, answer.Take(Reply.Length));
+                Assert.Equal(Command, printer.Receive(Command.Length));
+
+                Assert.Null(device.Read(100));
+            }
+            Assert.False(new PtPrintUsbDevice("/dev/no-such-printer").Write(Command));
+        }
+    }
+}
