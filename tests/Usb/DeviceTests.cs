@@ -11,28 +11,15 @@ namespace Tests.Usb
         private static readonly byte[] Command = Encoding.ASCII.GetBytes("~S,STATUS\r\n");
         private static readonly byte[] Reply = Encoding.ASCII.GetBytes("READY");
 
-        [Fact]
-        public void SimpleUsbDeviceSendsACommandAndReadsTheReply()
+        /// <summary>
+        /// Through IUsbDevice: the reply waits at the printer, the command arrives there, a read
+        /// with nothing sent gives null, and a path that does not exist does not open.
+        /// </summary>
+        private static void AssertSendsACommandAndReadsTheReply(Func<string, IUsbDevice> createDevice)
         {
             using (var printer = new PseudoTerminal())
             {
-                var device = new SimpleUsbDevice(printer.SlavePath);
-                printer.Send(Reply);
-
-                Assert.Equal(Reply, device.WriteAndRead(Command));
-                Assert.Equal(Command, printer.Receive(Command.Length));
-                Assert.Null(device.Read());
-                device.Close();
-            }
-            Assert.False(new SimpleUsbDevice("/dev/no-such-printer").Open());
-        }
-
-        [Fact]
-        public void UsbDeviceCppSendsACommandAndReadsTheReply()
-        {
-            using (var printer = new PseudoTerminal())
-            {
-                var device = new UsbDevice_CPP(printer.SlavePath);
+                IUsbDevice device = createDevice(printer.SlavePath);
                 printer.Send(Reply);
 
                 Assert.Equal(Reply, device.WriteAndRead(Command, 1000));
@@ -40,7 +27,19 @@ namespace Tests.Usb
                 Assert.Null(device.Read(100));
                 device.Close();
             }
-            Assert.False(new UsbDevice_CPP("/dev/no-such-printer").Open());
+            Assert.False(createDevice("/dev/no-such-printer").Open());
+        }
+
+        [Fact]
+        public void SimpleUsbDeviceSendsACommandAndReadsTheReply()
+        {
+            AssertSendsACommandAndReadsTheReply(path => new SimpleUsbDevice(path));
+        }
+
+        [Fact]
+        public void UsbDeviceCppSendsACommandAndReadsTheReply()
+        {
+            AssertSendsACommandAndReadsTheReply(path => new UsbDevice_CPP(path));
         }
 
         [Fact]
