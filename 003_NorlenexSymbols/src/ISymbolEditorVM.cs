@@ -1,5 +1,4 @@
 using Norlenex.Symbols.ViewModels;
-using Utils.Collections;
 using Utils.MVVM;
 using System.Windows.Threading;
 using System.Timers;

@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Documents;
 
 namespace Norlenex.Symbols
@@ -7,6 +9,7 @@ namespace Norlenex.Symbols
     {
         public void AddText(string text)
         { 
+            Blocks.Add(new Paragraph(new Run(text)));
         }
 
         public void RfreshSymbolsLayout()
@@ -15,10 +18,26 @@ namespace Norlenex.Symbols
             // any other kind.
             foreach (Paragraph block in Blocks)
             {
-                foreach (Inline inline in block.Inlines)
+                foreach (Inline inline in block.Inlines.ToList())
                 {
                     Run run = inline as Run;
-                    InlineUIContainer s = new InlineUIContainer();
+                    if (run == null || !run.Text.Contains(Symbol.SymbolStartSting))
+                        continue;
+                    foreach (var symbol in SymbolsManager.GetSymbols(run.Text))
+                    {
+                        Inline newInline;
+                        if (symbol.SymbolType == SymbolType.Text)
+                        {
+                            newInline = new Run(symbol.Data);
+                        }
+                        else
+                        {
+                            newInline = new InlineUIContainer(new Image() { Source = SymbolsManager.GetImageSource(symbol, 24) });
+                        }
+                        newInline.Tag = symbol;
+                        block.Inlines.InsertBefore(run, newInline);
+                    }
+                    block.Inlines.Remove(run);
                 }
             }
         }

@@ -188,7 +188,7 @@ namespace Norlenex.Symbols
                 var barCodeViewModel = new BarCodeViewModel((Symbol)symbol as BarCode);
 
                 var view = new BarCodeView(barCodeViewModel);
-                view.FontSize = GetBarCodeFontSize(size);
+                barCodeViewModel.FontSize = GetBarCodeFontSize(size);
                 // From 64 px up, the barcode takes 90% of the height, e.g. 80 gives 72. The width
                 // always follows the encoded length.
                 if (size >= 64)
@@ -378,12 +378,20 @@ namespace Norlenex.Symbols
 
         public static List<Symbol> GetDisplaySymbols(string text, int pageIndex)
         {
-            var symbols = GetSymbols(text);
+            var symbols = GetSymbolsWithSerialNumber(text);
 
             var displaySymbols = new List<Symbol>();
 
             foreach (var symbol in symbols)
             {
+                if (symbol.SymbolType == SymbolType.SerialNumber)
+                {
+                    displaySymbols.Add(new Symbol() { SymbolType = SymbolType.Text, Data = symbol.GetText(pageIndex) });
+                }
+                else
+                {
+                    displaySymbols.Add(symbol);
+                }
             }
 
             return displaySymbols;

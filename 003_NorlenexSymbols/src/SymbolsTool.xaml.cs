@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using Norlenex.Symbols.Models;
 using Norlenex.Symbols.ViewModels;
 using Norlenex.Symbols.Converters;
 

@@ -31,6 +31,34 @@ namespace Tests.Utils
         }
 
         [Fact]
+        public void LazyBackgroundWorkerRunsOnceMoreForAllCallsMadeWhileItRuns()
+        {
+            int runs = 0;
+            var started = new SemaphoreSlim(0);
+            var release = new ManualResetEventSlim();
+            var worker = new LazyBackgroundWorker(() =>
+            {
+                Interlocked.Increment(ref runs);
+                started.Release();
+                release.Wait();
+            });
+
+            worker.Run();
+            Assert.True(started.Wait(2000));
+            worker.Run();
+            worker.Run();
+            worker.Run();
+            release.Set();
+
+            Assert.True(started.Wait(2000));
+            Assert.False(started.Wait(300));
+            Assert.Equal(2, runs);
+
+            worker.Run();
+            Assert.True(started.Wait(2000));
+        }
+
+        [Fact]
         public async Task WebClientUtilDownloadsTextAndFiles()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

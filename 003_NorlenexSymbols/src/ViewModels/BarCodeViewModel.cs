@@ -236,7 +236,7 @@ namespace Norlenex.Symbols.ViewModels
 
         public ImageSource GetImageSource(double height)
         {
-            return null;
+            return SymbolsManager.GetImageSource(Model, (int)height);
         }
 
         double _fontSize = 6;
