@@ -17,8 +17,10 @@ namespace Tests.Symbols
         {
             var home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", home);
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
             var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                 "Norlenex", Process.GetCurrentProcess().ProcessName, "Data");
+            Assert.StartsWith(home, directory);
             Directory.CreateDirectory(directory);
             var saved = new List<Symbol>()
             {
