@@ -8,7 +8,7 @@ namespace Demo
     /// The editor's view model: the symbols tool's insert command raises OnInsertSymbol, which the
     /// editor handles.
     /// </summary>
-    public class MainViewModel : ObservableObject, ISymbolEditorVM
+    public class MainViewModel : ISymbolEditorVM
     {
         public event InsertSymbolHandler OnInsertSymbol;
 
