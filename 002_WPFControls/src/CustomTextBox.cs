@@ -79,7 +79,7 @@ namespace WPF.Controls
         private void UpdateCaret()
         {
             int i = 1;
-            while (_showCaret)
+            while (_showCaret && _caretThread == Thread.CurrentThread)
             {
                 // The loop ticks every 100 ms, and the counter toggles visibility when it reaches
                 // 5. The caret blinks about every 500 ms, with the first toggle after about 400
@@ -128,12 +128,11 @@ namespace WPF.Controls
             {
                 try
                 {
-                    // Clearing the flag first lets the loop stop; the thread is then aborted.
+                    // Clearing the flag and the thread lets the loop stop.
                     _showCaret = false;
                     _customCaret.Visibility = Visibility.Hidden;
                     if (_caretThread != null)
                     {
-                        _caretThread.Abort();
                         _caretThread = null;
 
                     }
