@@ -23,6 +23,11 @@ namespace WPF.Controls
         private Size _cellSize;
         private int _columns = 1;
 
+        public VirtualizingWrapPanel()
+        {
+            this.ClipToBounds = true;
+        }
+
         /// <summary>
         /// 垂直偏移，在0到VirtualHeight - ActualHeight之间
         /// </summary>
