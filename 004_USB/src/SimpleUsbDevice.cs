@@ -67,8 +67,8 @@ namespace USB
 
         /// <summary>
         /// The zero overlapped structure is accepted because the handle is not overlapped, so
-        /// WriteFile returns after the write. Returns true once the device is open, whatever
-        /// WriteFile returned; writeTimeOut is not used.
+        /// WriteFile returns after the write. Returns whether WriteFile succeeded; writeTimeOut is
+        /// not used.
         /// </summary>
         public bool Write(byte[] data, int writeTimeOut = 5000)
         {
@@ -81,7 +81,7 @@ namespace USB
                 uint num = 0u;
                 NativeOverlapped overlapped = default(NativeOverlapped);
                 bool flag = Kernel32.WriteFile(this.fileHandle, data, (uint)data.Length, out num, ref overlapped);
-                return true;
+                return flag;
             }//try
             catch (Exception ex)
             {

@@ -13,7 +13,8 @@ namespace Tests.Usb
 
         /// <summary>
         /// Through IUsbDevice: the reply waits at the printer, the command arrives there, a read
-        /// with nothing sent gives null, and a path that does not exist does not open.
+        /// with nothing sent gives null, a device that refuses writes fails the write, and a path
+        /// that does not exist does not open.
         /// </summary>
         private static void AssertSendsACommandAndReadsTheReply(Func<string, IUsbDevice> createDevice)
         {
@@ -27,6 +28,7 @@ namespace Tests.Usb
                 Assert.Null(device.Read(100));
                 device.Close();
             }
+            Assert.False(createDevice("/dev/full").Write(Command, 1000));
             Assert.False(createDevice("/dev/no-such-printer").Open());
         }
 
