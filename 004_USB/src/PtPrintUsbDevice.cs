@@ -71,14 +71,14 @@ namespace USB
         }//read
 
         /// <summary>
-        /// The library always waits 1000 ms; readTimeOut is not passed on. The reply is a fixed 100
-        /// bytes, as in Read.
+        /// The library waits up to readTimeOut ms for the reply. The reply is a fixed 100 bytes, as in
+        /// Read.
         /// </summary>
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 2 * 1000)
         {
             byte[] output = new byte[100];
             if (PrintInterface.Send_Print_read_Cmd1(command, Path, (uint)command.Length,
-                                            ref output[0], (uint)1000))
+                                            ref output[0], (uint)readTimeOut))
             {
                 return output;
             }
