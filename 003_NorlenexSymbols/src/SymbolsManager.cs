@@ -43,8 +43,8 @@ namespace Norlenex.Symbols
 
         /// <summary>
         /// Common returns a copy of the recent-symbols list, and Emoji returns the shared emoji
-        /// list. Listed types give indexes from 1 up to but not including their bound, e.g. Units
-        /// gives "01" to "31". Any other type gives an empty list.
+        /// list. Listed types give indexes from 1 up to and including their bound, e.g. Units gives
+        /// "01" to "32". Any other type gives an empty list.
         /// </summary>
         public static IEnumerable<Symbol> GetSymbols(SymbolType symbolType)
         {
@@ -61,7 +61,7 @@ namespace Norlenex.Symbols
 
             if (_maxIndex.ContainsKey(symbolType))
             {
-                for (var i = 1; i < _maxIndex[symbolType]; i++)
+                for (var i = 1; i <= _maxIndex[symbolType]; i++)
                 {
                     var value = "";
 

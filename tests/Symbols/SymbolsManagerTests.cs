@@ -114,12 +114,12 @@ namespace Tests.Symbols
         public void CategoriesListTheirNumberedSymbolsAndTheEmbeddedEmoji()
         {
             var units = SymbolsManager.GetSymbols(SymbolType.Units).ToList();
-            Assert.Equal(31, units.Count);
+            Assert.Equal(32, units.Count);
             Assert.Equal("01", units.First().Data);
-            Assert.Equal("31", units.Last().Data);
+            Assert.Equal("32", units.Last().Data);
             var tabulation = SymbolsManager.GetSymbols(SymbolType.Tabulation).ToList();
             Assert.Equal(new[] { "99", "100" }, tabulation.Skip(98).Take(2).Select(s => s.Data));
-            Assert.Equal("110", tabulation.Last().Data);
+            Assert.Equal("111", tabulation.Last().Data);
             Assert.Empty(SymbolsManager.GetSymbols(SymbolType.Image));
             Assert.Equal("单位", SymbolType.Units.GetDescription());
 
@@ -165,7 +165,6 @@ namespace Tests.Symbols
                 var names = SymbolsManager.GetSymbols(type).Select(s => s.Data).ToList();
                 if (names.Count == 0)
                     continue;
-                names.Add((names.Count + 1).ToString("00"));
                 Assert.True(SymbolsManager.IsValidImageSymbol(type, names.Last()));
                 foreach (var size in sizes)
                 {
