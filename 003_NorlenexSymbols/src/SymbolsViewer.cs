@@ -634,9 +634,17 @@ namespace Norlenex.Symbols
                                 offset += space.Value;
                             }
                             // Any other symbol type takes a square box of imageSize, with the
-                            // width scaled horizontally by fontScale.
-                            position.Width = imageSize * fontScale;
-                            position.Height = imageSize;
+                            // width, or the height when vertical, scaled by fontScale.
+                            if (isVertical)
+                            {
+                                position.Height = imageSize * fontScale;
+                                position.Width = imageSize;
+                            }
+                            else
+                            {
+                                position.Width = imageSize * fontScale;
+                                position.Height = imageSize;
+                            }
                             position.Position = new Point(offset, 0);
                             offset += position.Width;
                             break;
