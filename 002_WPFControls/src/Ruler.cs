@@ -342,12 +342,12 @@ namespace WPF.Controls
         }
 
         /// <summary>
-        /// Here the padding becomes RulerHeight on all four sides.
+        /// Here the padding becomes RulerHeight on the left and top, where the bands are.
         /// </summary>
         protected static void OnRulerSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Ruler ruler = d as Ruler;
-            ruler.Padding = new Thickness(ruler.RulerHeight);
+            ruler.Padding = new Thickness(ruler.RulerHeight, ruler.RulerHeight, 0, 0);
             ruler.InvalidateVisual();
         }
 
