@@ -467,7 +467,7 @@ namespace WPF.Controls
                             tWidth = constraint.Width;
                         }
                         var textFormattingMode = TextOptions.GetTextFormattingMode(this);
-                        var items = TextUtil.GetRows(tWidth, Text, this.FontFamily, FontSize, ActualCharacterSpacing,
+                        var items = TextUtil.GetRows(tWidth - Padding.Left - Padding.Right, Text, this.FontFamily, FontSize, ActualCharacterSpacing,
                              this.Foreground, this.FontStyle, this.FontWeight, this.FontStretch, textFormattingMode);
                         // Empty rows are dropped before heights are summed, because each row's
                         // height is read from its first piece.
@@ -548,7 +548,7 @@ namespace WPF.Controls
                             tWidth = double.MaxValue;
                         }
                         var textFormattingMode = TextOptions.GetTextFormattingMode(this);
-                        var items = TextUtil.GetRows(tWidth, Text, this.FontFamily, FontSize, ActualCharacterSpacing,
+                        var items = TextUtil.GetRows(tWidth - Padding.Left - Padding.Right, Text, this.FontFamily, FontSize, ActualCharacterSpacing,
                              this.Foreground, this.FontStyle, this.FontWeight, this.FontStretch, textFormattingMode);
 
 
