@@ -71,8 +71,8 @@ namespace USB
         }//read
 
         /// <summary>
-        /// The library waits up to readTimeOut ms for the reply. The reply is a fixed 100 bytes, as in
-        /// Read.
+        /// The library waits up to readTimeOut ms for the reply. The reply is a fixed 100 bytes, as
+        /// in Read.
         /// </summary>
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 2 * 1000)
         {
