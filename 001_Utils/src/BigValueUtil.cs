@@ -1,5 +1,6 @@
 using System.Numerics;
 using System;
+using System.Globalization;
 
 namespace Utils
 {
@@ -8,6 +9,8 @@ namespace Utils
     /// </summary>
     public class BigValueUtil
     {
+        private const string DeltaFormat = "0.############################";
+
         /// <summary>
         /// 字符串的数值相加
         /// <br/>--当传入的text参数中存在数值，执行相加操作
@@ -89,7 +92,7 @@ namespace Utils
 
                 //3.1.2获取叠加值中小数点后面的小数位数
                 double c2 = 1f;
-                var detValueString = delta.ToString();
+                var detValueString = delta.ToString(DeltaFormat, CultureInfo.InvariantCulture);
                 var p2 = 0;//动态叠加值小数点位数
                 var pos2 = detValueString.IndexOf(".");
                 if (pos2 >= 0)
@@ -107,7 +110,7 @@ namespace Utils
                     v1 = v1 * (new BigInteger(c2));
 
                     //3.3动态增长数据转换成整数类型
-                    string dynValue = delta.ToString().Replace(".", "");
+                    string dynValue = delta.ToString(DeltaFormat, CultureInfo.InvariantCulture).Replace(".", "");
                     BigInteger v2 = BigInteger.Parse(dynValue) * (new BigInteger(c1));
 
                     //3.4与待操作的字符串进行相加运算
@@ -120,9 +123,10 @@ namespace Utils
                     var cc = p1 + p2;
                     if (cc > 0)
                     {
-                        while (retString.Length <= cc && v1.Sign >= 0)
+                        int signLength = v1.Sign < 0 ? 1 : 0;
+                        while (retString.Length - signLength <= cc)
                         {
-                            retString = "0" + retString;
+                            retString = retString.Insert(signLength, "0");
                         }
                         retString = retString.Insert(retString.Length - cc, ".");
                     }

@@ -88,7 +88,7 @@ namespace Utils
             FileStream file = null;
             try
             {
-                file = new FileStream(fullFileName, FileMode.OpenOrCreate);
+                file = new FileStream(fullFileName, FileMode.Create);
                 //创建workbook
                 hssfworkbook = new HSSFWorkbook();
 
@@ -236,6 +236,7 @@ namespace Utils
                     case CellType.String://String 字符串类型  
                         return cell.StringCellValue;
                     case CellType.Formula://公式类型  
+                        if (cell.CachedFormulaResultType == CellType.Numeric) return cell.NumericCellValue.ToString();
                         try
                         {
                             return cell.StringCellValue;
@@ -327,7 +328,7 @@ namespace Utils
                         cellCount = Math.Min(cellCount, maxColumnCount);
 
                         char c = 'A';
-                        for (int j = firstRow.FirstCellNum; j < cellCount; j++)
+                        for (int j = 0; j < cellCount; j++)
                         {
                             dt.Columns.Add(new DataColumn(c.ToString()));
                             c++;
@@ -375,6 +376,8 @@ namespace Utils
                 }
             }
 
+            if (dt == null) return null;
+
             //从最后一行开始，删除末尾的空行
             for (int i = dt.Rows.Count - 1; i >= 0; i--)
             {
@@ -408,8 +411,15 @@ namespace Utils
         public static DataTable Read(string filePath, int sheetIndex, int maxColumnCount, int maxRowCount, out int actualColumnCount, out int actualRowCount)
         {
             string filePath1 = GetCSVFile(filePath, sheetIndex, out actualColumnCount, out actualRowCount);
-            DataTable dt = GetDataTableFromCSVFile(filePath1, maxColumnCount, maxRowCount);
-            File.Delete(filePath1);
+            DataTable dt;
+            try
+            {
+                dt = GetDataTableFromCSVFile(filePath1, maxColumnCount, maxRowCount);
+            }
+            finally
+            {
+                File.Delete(filePath1);
+            }
 
             return dt;
         }
@@ -456,7 +466,7 @@ namespace Utils
             DateTime dt = DateTime.Now;
             Microsoft.Office.Interop.Excel.Application excelApp = null;
             bool isInitialize = false; //初始化标记
-            Task.Factory.StartNew(() =>
+            Task task = Task.Factory.StartNew(() =>
             {
                 //加载Excel
                 try
@@ -479,6 +489,7 @@ namespace Utils
             }
             if (excelApp == null)
             {
+                task.ContinueWith(t => { if (excelApp != null) excelApp.Quit(); });
                 throw new Exception("未能启动excel程序");
             }
             return excelApp;

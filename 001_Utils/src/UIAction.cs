@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -98,10 +99,10 @@ namespace Utils
                     }), null);
                     // The continuation is queued only after the action completes. It still runs if
                     // the action threw, because that exception is caught inside.
-                    operation.Completed += (s, e) =>
+                    operation.Task.ContinueWith(t =>
                     {
                         if (continueWith != null) RunAsync(continueWith);
-                    };
+                    }, TaskContinuationOptions.OnlyOnRanToCompletion);
                 }
 
             }

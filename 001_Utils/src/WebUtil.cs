@@ -66,6 +66,7 @@ namespace Utils
             }
             finally
             {
+                if (userChoice != null) userChoice.Close();
                 if (browsercom != null) browsercom.Close();
             }
             return BrowserPath;

@@ -10,6 +10,7 @@ namespace Tests.Utils
         [InlineData("L1.25", 1, "L2.25")]
         [InlineData("A3", 0.5, "A3.5")]
         [InlineData("L1.5", 0.25, "L1.75")]
+        [InlineData("A1", 0.00001, "A1.00001")]
         [InlineData("no digits", 1, "no digits")]
         [InlineData("", 1, "")]
         public void AddChangesTheLastNumberInTheText(string text, double delta, string expected)

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.IO;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Utils;
 using Xunit;
 
@@ -45,6 +47,53 @@ namespace Tests.Utils
             Assert.Equal("3", ExcelUtil.GetData(table, "B", 3));
             Assert.Equal(string.Empty, ExcelUtil.GetData(table, "C", 1));
             Assert.Equal(string.Empty, ExcelUtil.GetData(table, "A", 4));
+        }
+
+        [Fact]
+        public void ExportOverALargerFileLeavesOnlyTheNewWorkbook()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Rows.Add("new");
+            string freshPath = _path + ".fresh.xls";
+            try
+            {
+                Assert.True(ExcelUtil.Export(table, freshPath));
+                using (var stream = new FileStream(_path, FileMode.Append))
+                {
+                    stream.Write(new byte[200000], 0, 200000);
+                }
+                Assert.True(ExcelUtil.Export(table, _path));
+
+                Assert.Equal(new FileInfo(freshPath).Length, new FileInfo(_path).Length);
+            }
+            finally
+            {
+                File.Delete(freshPath);
+            }
+        }
+
+        [Fact]
+        public void ImportKeepsTheColumnsOfAFirstRowStartingWithEmptyCells()
+        {
+            var book = new HSSFWorkbook();
+            ISheet sheet = book.CreateSheet("Data");
+            sheet.CreateRow(0).CreateCell(2).SetCellValue("c1");
+            IRow row = sheet.CreateRow(1);
+            row.CreateCell(0).SetCellValue("a2");
+            row.CreateCell(2).SetCellValue("c2");
+            using (var stream = new FileStream(_path, FileMode.Create))
+            {
+                book.Write(stream);
+            }
+
+            int columnCount, rowCount;
+            DataTable table = ExcelUtil.Import(_path, 0, 10, 100, out columnCount, out rowCount);
+
+            Assert.Equal(new[] { "A", "B", "C" }, ExcelUtil.GetColumns(table));
+            Assert.Equal("c1", ExcelUtil.GetData(table, "C", 1));
+            Assert.Equal("a2", ExcelUtil.GetData(table, "A", 2));
+            Assert.Equal("c2", ExcelUtil.GetData(table, "C", 2));
         }
 
         [Fact]
