@@ -216,6 +216,7 @@ namespace WPF.Controls
         /// <param name="args">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
         protected virtual void OnTextAlignmentChanged(DependencyPropertyChangedEventArgs args)
         {
+            this.InvalidateMeasure();
             this.InvalidateVisual();
         }
 
@@ -528,9 +529,9 @@ namespace WPF.Controls
         /// <returns></returns>
         public double GetAutoHeight()
         {
-            // This repeats the MeasureOverride height calculation without dropping empty rows,
-            // with double.MaxValue as the last width fallback. It returns 0 for an explicit
-            // Height, empty text or a caught error.
+            // This repeats the MeasureOverride height calculation, with double.MaxValue as the
+            // last width fallback. It returns 0 for an explicit Height, empty text or a caught
+            // error.
             try
             {
 
@@ -550,7 +551,7 @@ namespace WPF.Controls
                         var textFormattingMode = TextOptions.GetTextFormattingMode(this);
                         var items = TextUtil.GetRows(tWidth - Padding.Left - Padding.Right, Text, this.FontFamily, FontSize, ActualCharacterSpacing,
                              this.Foreground, this.FontStyle, this.FontWeight, this.FontStretch, textFormattingMode);
-
+                        items = items.Where(t => t.Count > 0).ToList();
 
                         double tHeight = items.Sum(r => r.First().Height) + (items.Count - 1) * LineSpacing + Padding.Top + Padding.Bottom;
                         if (tHeight < 1)
@@ -577,10 +578,10 @@ namespace WPF.Controls
             double width = 0;
             foreach (var formattedTexts in texts)
             {
-                // Each row is its pieces' widths plus CharacterSpacing between them. The widest
+                // Each row is its pieces' widths plus ActualCharacterSpacing between them. The widest
                 // row, rounded up, is the width: pieces of 10, 12 and 14.5 with spacing 2 give
                 // 40.5, reported as 41.
-                var rowWidth = formattedTexts.Sum(t => t.GetActualWidth()) + (formattedTexts.Count - 1) * CharacterSpacing;
+                var rowWidth = formattedTexts.Sum(t => t.GetActualWidth()) + (formattedTexts.Count - 1) * ActualCharacterSpacing;
                 if (rowWidth > width)
                 {
                     width = rowWidth;

@@ -53,6 +53,9 @@ namespace WPF.Controls
             //获得焦点后显示插入符号
             this.LostFocus += new RoutedEventHandler(this.CustomTextBox_LostFocus);
             this.GotFocus += new RoutedEventHandler(this.CustomTextBox_GotFocus);
+            // Leaving the tree stops the blinking; coming back with focus starts it again.
+            this.Unloaded += new RoutedEventHandler(this.CustomTextBox_LostFocus);
+            this.Loaded += new RoutedEventHandler(this.CustomTextBox_Loaded);
 
         }
 
@@ -70,6 +73,14 @@ namespace WPF.Controls
                 // every focus gain while a caret element exists.
                 _caretThread.IsBackground = true;
                 _caretThread.Start();
+            }
+        }
+
+        private void CustomTextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (this.IsFocused)
+            {
+                CustomTextBox_GotFocus(sender, e);
             }
         }
 

@@ -64,6 +64,12 @@ namespace WPF.Controls
 
         private void Parent_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            // A canvas that the box has left is no longer followed.
+            if (sender != Parent)
+            {
+                (sender as FrameworkElement).SizeChanged -= Parent_SizeChanged;
+                return;
+            }
             MoveToParentCenter();
         }
 
@@ -263,7 +269,7 @@ namespace WPF.Controls
                     }
                     else
                     {
-                        index = i - 1;
+                        index = i;
                     }
                 }
 

@@ -16,6 +16,8 @@ namespace WPF.Controls
             DataObject.AddPastingHandler(this, new DataObjectPastingEventHandler(OnPasting));
             // With the input method off, composed characters cannot bypass OnPreviewTextInput.
             InputMethod.SetIsInputMethodEnabled(this, false);
+            // Space comes as a key press, not as text input, so it is blocked on key down.
+            InputExtend.SetAllowSpace(this, false);
         }
 
         protected void OnPasting(object sender, DataObjectPastingEventArgs e)

@@ -342,12 +342,14 @@ namespace WPF.Controls
         }
 
         /// <summary>
-        /// Here the padding becomes RulerHeight on the left and top, where the bands are.
+        /// As in the constructor, the padding becomes RulerHeight on the sides whose ruler is
+        /// visible.
         /// </summary>
         protected static void OnRulerSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Ruler ruler = d as Ruler;
-            ruler.Padding = new Thickness(ruler.RulerHeight, ruler.RulerHeight, 0, 0);
+            ruler.Padding = new Thickness(ruler.IsVerticalRulerVisible ? ruler.RulerHeight : 0,
+                ruler.IsHorizontalRulerVisible ? ruler.RulerHeight : 0, 0, 0);
             ruler.InvalidateVisual();
         }
 
