@@ -36,9 +36,9 @@ namespace Norlenex.Symbols
 
         #region Controls Layout
         /// <summary>
-        /// Every constructed editor is kept here so the single serial number per job can be
-        /// enforced across rows. Editors are only ever added, never removed, so a row whose
-        /// HasSerialNumber stays true keeps blocking the serial number in others.
+        /// Editors are kept here from construction and while loaded, so the single serial number
+        /// per job can be enforced across rows. An unloaded editor leaves the list, so a closed row
+        /// no longer blocks the serial number in others.
         /// </summary>
         static List<SymbolsEditor> _editors = new List<SymbolsEditor>();
         #endregion
@@ -104,12 +104,13 @@ namespace Norlenex.Symbols
         #region Constructor
         public SymbolsEditor()
         {
-            // Takes UseSmallFontSize from two levels up the logical tree, so the editor must sit
-            // inside a parent whose parent exposes that property; otherwise the default true
-            // stays.
+            // Takes UseSmallFontSize from two levels up the editor's own logical tree, read again
+            // each time the editor is loaded, so the editor must sit inside a parent whose parent
+            // exposes that property; otherwise the default true stays.
             System.Windows.Data.Binding bind1 = new System.Windows.Data.Binding()
             {
                 Path = new System.Windows.PropertyPath("Parent.Parent.UseSmallFontSize"),
+                RelativeSource = System.Windows.Data.RelativeSource.Self,
                 Mode = System.Windows.Data.BindingMode.OneWay
             };
             this.SetBinding(UseSmallFontSizeProperty, bind1);
@@ -132,6 +133,22 @@ namespace Norlenex.Symbols
             PreviewMouseUp += new MouseButtonEventHandler(SymbolsEditor_PreviewMouseUp);
             _editors.Add(this);
             GotFocus += new RoutedEventHandler(SymbolsEditor_GotFocus);
+            Loaded += new RoutedEventHandler(SymbolsEditor_Loaded);
+            Unloaded += new RoutedEventHandler(SymbolsEditor_Unloaded);
+        }
+
+        void SymbolsEditor_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!_editors.Contains(this))
+            {
+                _editors.Add(this);
+            }
+            GetBindingExpression(UseSmallFontSizeProperty).UpdateTarget();
+        }
+
+        void SymbolsEditor_Unloaded(object sender, RoutedEventArgs e)
+        {
+            _editors.Remove(this);
         }
 
         void SymbolsEditor_GotFocus(object sender, RoutedEventArgs e)

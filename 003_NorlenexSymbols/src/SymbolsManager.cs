@@ -135,8 +135,8 @@ namespace Norlenex.Symbols
         }
 
         /// <summary>
-        /// Image and BarCode accept any argument. Other types need an integer from 1 up to and
-        /// including their bound.
+        /// Image and BarCode accept any argument. Other types need a bound and an integer from 1 up
+        /// to and including it.
         /// </summary>
         public static bool IsValidImageSymbol(SymbolType symbolType, string arg)
         {
@@ -144,10 +144,11 @@ namespace Norlenex.Symbols
             if (symbolType == SymbolType.BarCode) return true;
 
             int index = 0;
-            if (int.TryParse(arg, out index))
+            int maxIndex = 0;
+            if (int.TryParse(arg, out index) && _maxIndex.TryGetValue(symbolType, out maxIndex))
             {
                 if (index <= 0) return false;
-                return index <= _maxIndex[symbolType];
+                return index <= maxIndex;
             }
 
             return false;
@@ -175,9 +176,11 @@ namespace Norlenex.Symbols
                 if (!File.Exists(filePath))
                 {
                     var filePath2 = GetCustomImageFilePath(symbol);
-                    var bitmap = Utils.ImageUtil.GetBitmap(filePath2);
-                    var scaledBitmap = ScaleBitmap(bitmap, size);
-                    scaledBitmap.Save(filePath);
+                    using (var bitmap = Utils.ImageUtil.GetBitmap(filePath2))
+                    using (var scaledBitmap = ScaleBitmap(bitmap, size))
+                    {
+                        scaledBitmap.Save(filePath);
+                    }
                 }
 
                 return Utils.ImageUtil.GetImageSource(filePath);
@@ -357,7 +360,10 @@ namespace Norlenex.Symbols
             Enum.TryParse<BarCodeSystem>(args[1], out barCodeSystem);
 
             var textPosition = TextPosition.Bottom;
-            Enum.TryParse<TextPosition>(args[2], out textPosition);
+            if (args.Length > 2)
+            {
+                Enum.TryParse<TextPosition>(args[2], out textPosition);
+            }
 
             var symbol = new BarCode() { CodeSystem = barCodeSystem, TextPosition = textPosition };
 

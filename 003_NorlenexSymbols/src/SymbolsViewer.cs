@@ -45,19 +45,25 @@ namespace Norlenex.Symbols
 
         protected List<int> _imageSize = new List<int>() { 16, 24, 32, 48, 64, 80, 96, 104, 112 };
 
+        static SymbolsViewer()
+        {
+            // FontSize is inherited rather than registered here, so its metadata is overridden in
+            // order to trigger relayout when it changes.
+            FontSizeProperty.OverrideMetadata(typeof(SymbolsViewer), new FrameworkPropertyMetadata(OnVisualChanged));
+        }
+
         public SymbolsViewer()
         {
-            // FontSize is inherited rather than registered here, so its changes are watched
-            // through a descriptor in order to trigger relayout.
-            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(FontSizeProperty, typeof(Control));
-            dpd.AddValueChanged(this, OnFontSizeChanged);
             ClipToBounds = true;
 
-            // Takes UseSmallFontSize one-way from two levels up the logical tree. When there is no
-            // such ancestor, the binding leaves the default of true.
+            // Takes UseSmallFontSize one-way from two levels up the viewer's own logical tree,
+            // read again each time the viewer is loaded, since Parent raises no change. When there
+            // is no such ancestor, the binding leaves the default of true.
             var binding = new Binding("Parent.Parent.UseSmallFontSize");
+            binding.RelativeSource = RelativeSource.Self;
             binding.Mode = BindingMode.OneWay;
             SetBinding(UseSmallFontSizeProperty, binding);
+            Loaded += (s, e) => GetBindingExpression(UseSmallFontSizeProperty).UpdateTarget();
         }
 
         public double FontScale
@@ -94,11 +100,6 @@ namespace Norlenex.Symbols
         {
             get { return (TextAlignment)GetValue(TextAlignmentProperty); }
             set { SetCurrentValue(TextAlignmentProperty, value); }
-        }
-
-        private void OnFontSizeChanged(object sender, EventArgs args)
-        {
-            RefreshLayout();
         }
 
         public void RefreshLayout()
@@ -158,10 +159,10 @@ namespace Norlenex.Symbols
             var origin = new Point();
             var visulWidth = this.ActualWidth;
             var visulHeight = this.ActualHeight;
-            origin.Y = (visulHeight - totalHeight - margin.Top - margin.Bottom) / 2;
+            origin.Y = margin.Top + (visulHeight - totalHeight - margin.Top - margin.Bottom) / 2;
             if(TextAlignment==TextAlignment.Center)
             {
-                origin.X = (visulWidth - totalWidth - margin.Left - margin.Right) / 2;
+                origin.X = margin.Left + (visulWidth - totalWidth - margin.Left - margin.Right) / 2;
             }
             else if(TextAlignment==TextAlignment.Right)
             {

@@ -43,6 +43,11 @@ namespace Tests.Symbols
             Assert.Equal("A-1", barCode.Data);
             Assert.All(symbols.Skip(5), s => Assert.Equal(SymbolType.Text, s.SymbolType));
             Assert.Equal("C" + rest, TextOf(symbols.Skip(5)));
+
+            var systemOnly = Assert.IsType<BarCode>(Assert.Single(SymbolsManager.GetSymbols(Marker("BarCode-EAN13"))));
+            Assert.Equal(BarCodeSystem.EAN13, systemOnly.CodeSystem);
+            Assert.Equal(TextPosition.Bottom, systemOnly.TextPosition);
+            Assert.Equal(Marker("Common-1"), TextOf(SymbolsManager.GetSymbols(Marker("Common-1"))));
         }
 
         [Fact]

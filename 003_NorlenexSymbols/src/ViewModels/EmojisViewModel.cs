@@ -33,7 +33,7 @@ namespace Norlenex.Symbols.ViewModels
             // gives a null stream, and StreamReader then throws.
             var stream = assembly.GetManifestResourceStream("Norlenex.Symbols.Emojis.txt");
 
-            var sr = new StreamReader(stream);
+            using var sr = new StreamReader(stream);
 
             var emojis = new List<Symbol>();
             var line = sr.ReadLine();
