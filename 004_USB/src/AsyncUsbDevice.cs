@@ -8,8 +8,8 @@ namespace USB
 {
     /// <summary>
     /// Device reached through a Win32 handle opened for overlapped I/O and wrapped in an
-    /// asynchronous FileStream. Each read runs on its own background thread and hands its result
-    /// back through _buffer, which the callers poll.
+    /// asynchronous FileStream. A read runs on a background thread and hands its result back
+    /// through _buffer, which the callers poll; while one is still pending, no other is started.
     /// </summary>
     public class AsyncUsbDevice : IUsbDevice, IDisposable
     {
@@ -74,7 +74,8 @@ namespace USB
                         }
                     }).Start();
                     // Polls every 10 ms for up to 2000 ms, so Open blocks for about two seconds at
-                    // most. If the stream is still null by then, Open returns false.
+                    // most. If the stream is still null by then, the handle is released and Open
+                    // returns false.
                     int timeOut = 2000;
                     int totalTime = 0;
                     int time = 10;
@@ -92,6 +93,7 @@ namespace USB
                     else
                     {
                         _isOpend = false;
+                        _safeFileHandle.Dispose();
                     }
                     return _isOpend;
                 }//if
@@ -120,8 +122,8 @@ namespace USB
 
         /// <summary>
         /// Sends the command, starts one background read and polls _buffer every 10 ms until data
-        /// arrives or readTimeOut ms pass. Returns a copy of the bytes read, or null on timeout or
-        /// when the device cannot be opened.
+        /// arrives or readTimeOut ms pass. Returns a copy of the bytes read, or null on timeout, on a
+        /// failed write or when the device cannot be opened.
         /// </summary>
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 20 * 1000)
         {
@@ -133,7 +135,10 @@ namespace USB
                 return null;
             }
 
-            Write(command);
+            if (!Write(command))
+            {
+                return null;
+            }
             BeginRead();
             int totalTime = 0;
 
@@ -164,14 +169,17 @@ namespace USB
         /// </summary>
         public byte[] Read(byte[] data, int readTimeOut = 20 * 1000)
         {
-            this.Write(data, readTimeOut);
+            if (!this.Write(data, readTimeOut))
+            {
+                return null;
+            }
             return this.Read(readTimeOut);
         }//read and write
 
 
         /// <summary>
         /// Same polling as WriteAndRead, but nothing is sent first. On timeout the background read
-        /// started here may still be blocked on the stream.
+        /// started here may still be blocked on the stream, and the next read waits on it.
         /// </summary>
         public byte[] Read(int readTimeOut = 20 * 1000)
         {
@@ -205,6 +213,10 @@ namespace USB
 
         private void BeginRead()
         {
+            if (_beginReadThread != null && _beginReadThread.IsAlive)
+            {
+                return;
+            }
             _beginReadThread = new Thread(this.RunBeginRead);
             _beginReadThread.IsBackground = true;
             _beginReadThread.Start();

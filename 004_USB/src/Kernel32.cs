@@ -50,7 +50,7 @@ namespace USB
         internal static extern bool CloseHandle(IntPtr hObject);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        internal static extern bool WaitForSingleObject(IntPtr hHandle, int dwMilliseconds);
+        internal static extern uint WaitForSingleObject(IntPtr hHandle, int dwMilliseconds);
 
         [DllImport("kernel32.dll", SetLastError = true)]
         internal static extern bool GetOverlappedResult(IntPtr hHandle, ref NativeOverlapped lpOverlapped, ref uint lpNumberOfBytesTransferred, bool bWait);
@@ -62,7 +62,7 @@ namespace USB
         internal static extern int HidP_GetCaps(IntPtr lpData, out HidCaps oCaps);
 
         [DllImport("hid.dll", SetLastError = true)]
-        internal static extern bool HidD_FreePreparsedData(ref IntPtr pData);
+        internal static extern bool HidD_FreePreparsedData(IntPtr pData);
 
         /// <summary>
         /// Returns only the numeric code, e.g. "errorCode:5" for code 5. No system message text is

@@ -25,11 +25,15 @@ namespace USB
         private Thread _beginReadThread;
 
         /// <summary>
-        /// Starts one thread per call. A thread whose read never returns stays blocked, but as a
-        /// background thread it does not keep the process alive.
+        /// Starts a read thread unless the previous one is still blocked in its read, which then
+        /// serves this call. As a background thread it does not keep the process alive.
         /// </summary>
         private void BeginRead()
         {
+            if (_beginReadThread != null && _beginReadThread.IsAlive)
+            {
+                return;
+            }
             _beginReadThread = new Thread(this.RunBeginRead);
             _beginReadThread.IsBackground = true;
             _beginReadThread.Start();
@@ -127,7 +131,7 @@ namespace USB
                         }
                     }).Start();
                     // Waits in 10 ms steps for at most 2000 ms for the stream. If it has not
-                    // appeared by then, Open reports failure.
+                    // appeared by then, the handle is released and Open reports failure.
                     int timeOut = 2000;
                     int totalTime = 0;
                     int time = 10;
@@ -145,6 +149,7 @@ namespace USB
                     else
                     {
                         _isOpend = false;
+                        _safeFileHandle.Dispose();
                     }
                     return _isOpend;
                 }//if
@@ -172,7 +177,7 @@ namespace USB
 
         /// <summary>
         /// Writes, then polls every 10 ms for up to readTimeOut ms for the background read. Returns
-        /// a copy of the reply, or null on timeout or open failure.
+        /// a copy of the reply, or null on timeout, write failure or open failure.
         /// </summary>
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 20 * 1000)
         {
@@ -183,7 +188,10 @@ namespace USB
                 return null;
             }
 
-            Write(command);
+            if (!Write(command))
+            {
+                return null;
+            }
             BeginRead();
             int totalTime = 0;
 

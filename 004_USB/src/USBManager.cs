@@ -92,16 +92,18 @@ namespace USB
                                 var hardDeviceId = deviceid.ToString();
                                 if (isInsert)
                                 {
-                                    if (this.DeviceInserted != null)
+                                    var inserted = this.DeviceInserted;
+                                    if (inserted != null)
                                     {
-                                        this.DeviceInserted(this, hardDeviceId);
+                                        inserted(this, hardDeviceId);
                                     }//end
                                 }//end isInsert
                                 else
                                 {
-                                    if (this.DeviceRemoved != null)
+                                    var removed = this.DeviceRemoved;
+                                    if (removed != null)
                                     {
-                                        this.DeviceRemoved(this, hardDeviceId);
+                                        removed(this, hardDeviceId);
                                     }//end
                                 }//end
                             }//end service name

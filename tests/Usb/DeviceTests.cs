@@ -12,15 +12,18 @@ namespace Tests.Usb
         private static readonly byte[] Reply = Encoding.ASCII.GetBytes("READY");
 
         /// <summary>
-        /// Through IUsbDevice: the reply waits at the printer, the command arrives there, a read
-        /// with nothing sent gives null, a device that refuses writes fails the write, and a path
-        /// that does not exist does not open.
+        /// Through IUsbDevice: the open handle outlives a garbage collection, the reply waits at the
+        /// printer, the command arrives there, a read with nothing sent gives null, a device that
+        /// refuses writes fails the write, and a path that does not exist does not open.
         /// </summary>
         private static void AssertSendsACommandAndReadsTheReply(Func<string, IUsbDevice> createDevice)
         {
             using (var printer = new PseudoTerminal())
             {
                 IUsbDevice device = createDevice(printer.SlavePath);
+                Assert.True(device.Open());
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
                 printer.Send(Reply);
 
                 Assert.Equal(Reply, device.WriteAndRead(Command, 1000));
