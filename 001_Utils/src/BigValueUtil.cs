@@ -110,7 +110,7 @@ namespace Utils
                     v1 = v1 * (new BigInteger(c2));
 
                     //3.3动态增长数据转换成整数类型
-                    string dynValue = delta.ToString(DeltaFormat, CultureInfo.InvariantCulture).Replace(".", "");
+                    string dynValue = detValueString.Replace(".", "");
                     BigInteger v2 = BigInteger.Parse(dynValue) * (new BigInteger(c1));
 
                     //3.4与待操作的字符串进行相加运算

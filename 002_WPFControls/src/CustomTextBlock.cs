@@ -578,9 +578,9 @@ namespace WPF.Controls
             double width = 0;
             foreach (var formattedTexts in texts)
             {
-                // Each row is its pieces' widths plus ActualCharacterSpacing between them. The widest
-                // row, rounded up, is the width: pieces of 10, 12 and 14.5 with spacing 2 give
-                // 40.5, reported as 41.
+                // Each row is its pieces' widths plus ActualCharacterSpacing between them. The
+                // widest row, rounded up, is the width: pieces of 10, 12 and 14.5 with spacing 2
+                // give 40.5, reported as 41.
                 var rowWidth = formattedTexts.Sum(t => t.GetActualWidth()) + (formattedTexts.Count - 1) * ActualCharacterSpacing;
                 if (rowWidth > width)
                 {

@@ -122,8 +122,8 @@ namespace USB
 
         /// <summary>
         /// Sends the command, starts one background read and polls _buffer every 10 ms until data
-        /// arrives or readTimeOut ms pass. Returns a copy of the bytes read, or null on timeout, on a
-        /// failed write or when the device cannot be opened.
+        /// arrives or readTimeOut ms pass. Returns a copy of the bytes read, or null on timeout, on
+        /// a failed write or when the device cannot be opened.
         /// </summary>
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 20 * 1000)
         {
