@@ -29,7 +29,6 @@ namespace Utils
         public static string GetData(DataTable dt, string colName, int row)
         {
             if (dt == null || row < 1 || dt.Rows.Count < row || string.IsNullOrEmpty(colName)) return string.Empty;
-            string val = string.Empty;
             row--;
 
             for (int i = 0; i < dt.Columns.Count; i++)
@@ -40,7 +39,7 @@ namespace Utils
                 }
             }
 
-            return val;
+            return string.Empty;
         }
 
         /// <summary>
@@ -51,8 +50,8 @@ namespace Utils
         {
             if (dt == null) return null;
             List<string> list  = new List<string>(dt.Columns.Count);
-            foreach (var c in dt.Columns)
-                list.Add((c as DataColumn).ColumnName);
+            foreach (DataColumn c in dt.Columns)
+                list.Add(c.ColumnName);
             return list;
         }
 
@@ -156,7 +155,7 @@ namespace Utils
         /// </summary>
         /// <param name="filePath"></param>
         /// <returns></returns>
-        private static IWorkbook OpenAsXSS(string filePath)
+        private static IWorkbook OpenAsXSSF(string filePath)
         {
             using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
@@ -170,7 +169,7 @@ namespace Utils
         /// </summary>
         /// <param name="filePath"></param>
         /// <returns></returns>
-        private static IWorkbook OpenAsHSS(string filePath)
+        private static IWorkbook OpenAsHSSF(string filePath)
         {
             using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
@@ -187,22 +186,22 @@ namespace Utils
             {
                 try
                 {
-                    book = OpenAsXSS(filePath);
+                    book = OpenAsXSSF(filePath);
                 }
                 catch (Exception)
                 {
-                    book = OpenAsHSS(filePath);
+                    book = OpenAsHSSF(filePath);
                 }
             }
             else if (ext == ".xls")
             {
                 try
                 {
-                    book = OpenAsHSS(filePath);
+                    book = OpenAsHSSF(filePath);
                 }
                 catch (Exception)
                 {
-                    book = OpenAsXSS(filePath);
+                    book = OpenAsXSSF(filePath);
                 }
             }
             return book;
@@ -231,8 +230,7 @@ namespace Utils
                         }
                         break;
                     case CellType.Numeric://Numeric 数值类型  
-                        double d = cell.NumericCellValue;
-                        return d.ToString();
+                        return cell.NumericCellValue.ToString();
                     case CellType.String://String 字符串类型  
                         return cell.StringCellValue;
                     case CellType.Formula://公式类型  
@@ -249,11 +247,9 @@ namespace Utils
                     case CellType.Blank://空数据类型处理  
                         return string.Empty;
                     case CellType.Boolean:
-                        bool b = cell.BooleanCellValue;
-                        return b.ToString();
+                        return cell.BooleanCellValue.ToString();
                     case CellType.Error:
-                        byte by = cell.ErrorCellValue;
-                        return by.ToString();
+                        return cell.ErrorCellValue.ToString();
                 }
             }
             catch (Exception e)
@@ -272,11 +268,11 @@ namespace Utils
         /// <returns></returns>
         public static DataTable Import(string filePath, int sheetsIndex,int maxColumnCount, int maxRowCount, out int actualColumnCount, out int actualRowCount)
         {
-            DataTable t1 = null;
+            DataTable dt = null;
             LogUtil.Debug("开始导入");
             try
             {
-                t1 = ImportByNPOI(filePath, sheetsIndex, maxColumnCount, maxRowCount, out actualColumnCount, out actualRowCount);
+                dt = ImportByNPOI(filePath, sheetsIndex, maxColumnCount, maxRowCount, out actualColumnCount, out actualRowCount);
                 LogUtil.Debug("成功导入");
             }
             catch (Exception e)
@@ -287,7 +283,7 @@ namespace Utils
                 actualRowCount = 0;
             }
 
-            return t1;
+            return dt;
         }
 
         public static DataTable ImportByNPOI(string filePath, int sheetsIndex, int maxColumnCount, int maxRowCount, out int actualColumnCount, out int actualRowCount)
@@ -338,8 +334,7 @@ namespace Utils
                         {
                             row = sheet.GetRow(i);
 
-                            if (row == null) { }
-                            else
+                            if (row != null)
                             {
                                 if (row.Cells == null || row.Cells.Count  == 0)
                                 {
@@ -410,15 +405,15 @@ namespace Utils
 
         public static DataTable Read(string filePath, int sheetIndex, int maxColumnCount, int maxRowCount, out int actualColumnCount, out int actualRowCount)
         {
-            string filePath1 = GetCSVFile(filePath, sheetIndex, out actualColumnCount, out actualRowCount);
+            string csvFilePath = GetCSVFile(filePath, sheetIndex, out actualColumnCount, out actualRowCount);
             DataTable dt;
             try
             {
-                dt = GetDataTableFromCSVFile(filePath1, maxColumnCount, maxRowCount);
+                dt = GetDataTableFromCSVFile(csvFilePath, maxColumnCount, maxRowCount);
             }
             finally
             {
-                File.Delete(filePath1);
+                File.Delete(csvFilePath);
             }
 
             return dt;
@@ -434,19 +429,19 @@ namespace Utils
                 int index = sheetIndex + 1;
                 Microsoft.Office.Interop.Excel.Workbook openBook = app.Workbooks.Open(excelFilePath);
                 Microsoft.Office.Interop.Excel.Workbook newBook = app.Workbooks.Add(1);
-                Microsoft.Office.Interop.Excel.Worksheet sheet1 = openBook.Worksheets[index];
+                Microsoft.Office.Interop.Excel.Worksheet sheet = openBook.Worksheets[index];
 
-                actualColumnCount = sheet1.UsedRange.Columns.Count;
-                actualRowCount = sheet1.UsedRange.Rows.Count;
-                sheet1.Copy(newBook.Sheets[1]);
+                actualColumnCount = sheet.UsedRange.Columns.Count;
+                actualRowCount = sheet.UsedRange.Rows.Count;
+                sheet.Copy(newBook.Sheets[1]);
 
                 while (newBook.Sheets.Count > 1)
                 {
                     newBook.Sheets[2].Delete();
                 }
-                Object Missing = System.Reflection.Missing.Value;  //省略的参数
+                Object missing = System.Reflection.Missing.Value;  //省略的参数
                 string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".csv");
-                newBook.SaveAs(path, Microsoft.Office.Interop.Excel.XlFileFormat.xlCSV, Missing, Missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Missing, false, Missing, Missing, true);
+                newBook.SaveAs(path, Microsoft.Office.Interop.Excel.XlFileFormat.xlCSV, missing, missing, false, false, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, missing, false, missing, missing, true);
                 newBook.Close(Type.Missing, Type.Missing, Type.Missing);
                 openBook.Close(Type.Missing, Type.Missing, Type.Missing); //关闭Workbook
                 app.Quit();
@@ -463,7 +458,7 @@ namespace Utils
 
         private static Microsoft.Office.Interop.Excel.Application GetApplication(int timeOut = 3000)
         {
-            DateTime dt = DateTime.Now;
+            DateTime start = DateTime.Now;
             Microsoft.Office.Interop.Excel.Application excelApp = null;
             bool isInitialize = false; //初始化标记
             Task task = Task.Factory.StartNew(() =>
@@ -481,7 +476,7 @@ namespace Utils
             });
             while (!isInitialize)
             {
-                if ((DateTime.Now - dt).TotalMilliseconds >= timeOut)
+                if ((DateTime.Now - start).TotalMilliseconds >= timeOut)
                 {
                     break;
                 }
@@ -527,17 +522,16 @@ namespace Utils
                 }
 
                 DataRow dataRow = dt.NewRow();
-                int columnCount2 = columnCount;
-                AddRow(dt, columnCount2, dataRow, columns);
+                AddRow(dt, columnCount, dataRow, columns);
 
-                columnCount = 1;
+                int rowCount = 1;
                 while (!textFieldParser.EndOfData)
                 {
                     dataRow = dt.NewRow();
-                    string[] filedData = textFieldParser.ReadFields();
-                    AddRow(dt, columnCount2, dataRow, filedData);
-                    columnCount++;
-                    if (columnCount >= maxRowCount)
+                    string[] fieldData = textFieldParser.ReadFields();
+                    AddRow(dt, columnCount, dataRow, fieldData);
+                    rowCount++;
+                    if (rowCount >= maxRowCount)
                     {
                         break;
                     }
