@@ -22,35 +22,35 @@ namespace Utils
         /// <param name="level">压缩等级</param>  
         public static void ZipFile(string sourceFileName, string zipedFile, int level = 9)
         {
-            if (!System.IO.File.Exists(sourceFileName))
+            if (!File.Exists(sourceFileName))
             {
                 return;
             }
 
-            using (System.IO.FileStream ZipFile = System.IO.File.OpenRead(sourceFileName))
+            using (FileStream sourceStream = File.OpenRead(sourceFileName))
             {
                 // File.Create truncates an existing archive.
-                using (ZipOutputStream ZipStream = new ZipOutputStream(File.Create(zipedFile)))
+                using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(zipedFile)))
                 {
-                    ZipEntry ZipEntry = new ZipEntry(Path.GetFileName(sourceFileName));
-                    ZipStream.PutNextEntry(ZipEntry);
-                    ZipStream.SetLevel(level);
+                    ZipEntry entry = new ZipEntry(Path.GetFileName(sourceFileName));
+                    zipStream.PutNextEntry(entry);
+                    zipStream.SetLevel(level);
                     int length = 1024 * 4;
                     byte[] buffer = new byte[length];
                     // Copies in 4 KB blocks until the bytes copied reach the file length. For
                     // example, 10,000 bytes go as 4096 + 4096 + 1808.
-                    int Size = ZipFile.Read(buffer, 0, buffer.Length);
-                    ZipStream.Write(buffer, 0, Size);
-                    while (Size < ZipFile.Length)
+                    int size = sourceStream.Read(buffer, 0, buffer.Length);
+                    zipStream.Write(buffer, 0, size);
+                    while (size < sourceStream.Length)
                     {
-                        int SizeTemp = ZipFile.Read(buffer, 0, buffer.Length);
-                        ZipStream.Write(buffer, 0, SizeTemp);
-                        Size += SizeTemp;
+                        int readSize = sourceStream.Read(buffer, 0, buffer.Length);
+                        zipStream.Write(buffer, 0, readSize);
+                        size += readSize;
                     }
                     // Finish writes the zip central directory. Without it the archive is
                     // unreadable.
-                    ZipStream.Finish();
-                    ZipStream.Close();
+                    zipStream.Finish();
+                    zipStream.Close();
                 }
             }
         }
@@ -68,29 +68,29 @@ namespace Utils
 
             // Sources in different folders with the same file name get the same entry name. A
             // missing source throws partway through writing.
-            using (ZipOutputStream ZipStream = new ZipOutputStream(File.Create(zipedFile)))
+            using (ZipOutputStream zipStream = new ZipOutputStream(File.Create(zipedFile)))
             {
                 foreach (var sourceFile in sourceFiles)
                 {
-                    using (System.IO.FileStream ZipFile = System.IO.File.OpenRead(sourceFile))
+                    using (FileStream sourceStream = File.OpenRead(sourceFile))
                     {
                         ZipEntry entry = new ZipEntry(Path.GetFileName(sourceFile));
-                        ZipStream.PutNextEntry(entry);
-                        ZipStream.SetLevel(level);
+                        zipStream.PutNextEntry(entry);
+                        zipStream.SetLevel(level);
                         int length = 1024 * 4;
                         byte[] buffer = new byte[length];
-                        int Size = ZipFile.Read(buffer, 0, buffer.Length);
-                        ZipStream.Write(buffer, 0, Size);
-                        while (Size < ZipFile.Length)
+                        int size = sourceStream.Read(buffer, 0, buffer.Length);
+                        zipStream.Write(buffer, 0, size);
+                        while (size < sourceStream.Length)
                         {
-                            int SizeTemp = ZipFile.Read(buffer, 0, buffer.Length);
-                            ZipStream.Write(buffer, 0, SizeTemp);
-                            Size += SizeTemp;
+                            int readSize = sourceStream.Read(buffer, 0, buffer.Length);
+                            zipStream.Write(buffer, 0, readSize);
+                            size += readSize;
                         }
                     }
                 }
-                ZipStream.Finish();
-                ZipStream.Close();
+                zipStream.Finish();
+                zipStream.Close();
             }
         }
 
@@ -116,16 +116,16 @@ namespace Utils
             }
 
             //读取压缩文件(zip文件),准备解压缩  
-            using (ZipInputStream ZipStream = new ZipInputStream(File.OpenRead(sourceFilePath)))
+            using (ZipInputStream zipStream = new ZipInputStream(File.OpenRead(sourceFilePath)))
             {
-                ZipEntry ZipEntry;
-                while ((ZipEntry = ZipStream.GetNextEntry()) != null)
+                ZipEntry entry;
+                while ((entry = zipStream.GetNextEntry()) != null)
                 {
                     // Folder entries are skipped. Folders are created from each file's own path
                     // instead.
-                    if (ZipEntry.Name.EndsWith("/"))//文件夹
+                    if (entry.Name.EndsWith("/"))//文件夹
                         continue;
-                    string filePath = Path.GetFullPath(Path.Combine(baseDirectory, ZipEntry.Name));
+                    string filePath = Path.GetFullPath(Path.Combine(baseDirectory, entry.Name));
                     // Entries that resolve outside the target, such as "..\x", are skipped. The
                     // test ignores case, as Windows paths do.
                     if (!filePath.StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase))
@@ -147,7 +147,7 @@ namespace Utils
                         {
                             // Read returns 0 at the end of the current entry, not the end of the
                             // archive.
-                            size = ZipStream.Read(data, 0, data.Length);
+                            size = zipStream.Read(data, 0, data.Length);
                             if (size > 0)
                             {
                                 streamWriter.Write(data, 0, size);
@@ -160,7 +160,7 @@ namespace Utils
                         streamWriter.Close();
                     }
                 }
-                ZipStream.Close();
+                zipStream.Close();
             }
         }
 
@@ -170,7 +170,7 @@ namespace Utils
         public static bool IsZipFile(string filePath)
         {
             var fileCode = string.Empty;
-            using (System.IO.FileStream fs = System.IO.File.OpenRead(filePath))
+            using (FileStream fs = File.OpenRead(filePath))
             {
 
                 // ReadByte returns -1 past the end, so a file shorter than two bytes never
