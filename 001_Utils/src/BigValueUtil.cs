@@ -23,16 +23,15 @@ namespace Utils
         {
             //1.首先找到待处理字符串里的数值
             if (String.IsNullOrWhiteSpace(text)) return string.Empty;
-            string temp = text;
             int? pos = null;
             int? end = null;
             int pointCount = 0;
             int? numberPos = null;
 
             //2.从右向左遍历，找到最后1个数值
-            for (int i = temp.Length - 1; i >= 0; i--)
+            for (int i = text.Length - 1; i >= 0; i--)
             {
-                char ch = temp[i];
+                char ch = text[i];
                 if (pos == null)
                 {
                     if (ch >= '0' && ch <= '9')
@@ -75,7 +74,7 @@ namespace Utils
                 }
 
                 //3.1提取数值
-                string number = temp.Substring(end.Value, pos.Value - end.Value + 1);
+                string number = text.Substring(end.Value, pos.Value - end.Value + 1);
 
                 //3.1.1获取原始值中小数点后面的小数位数
                 double c1 = 1f;
@@ -92,12 +91,12 @@ namespace Utils
 
                 //3.1.2获取叠加值中小数点后面的小数位数
                 double c2 = 1f;
-                var detValueString = delta.ToString(DeltaFormat, CultureInfo.InvariantCulture);
+                var deltaString = delta.ToString(DeltaFormat, CultureInfo.InvariantCulture);
                 var p2 = 0;//动态叠加值小数点位数
-                var pos2 = detValueString.IndexOf(".");
+                var pos2 = deltaString.IndexOf(".");
                 if (pos2 >= 0)
                 {
-                    p2 = detValueString.Length - pos2 - 1;
+                    p2 = deltaString.Length - pos2 - 1;
                     c2 = Math.Pow(10, p2);
                 }
 
@@ -110,7 +109,7 @@ namespace Utils
                     v1 = v1 * (new BigInteger(c2));
 
                     //3.3动态增长数据转换成整数类型
-                    string dynValue = detValueString.Replace(".", "");
+                    string dynValue = deltaString.Replace(".", "");
                     BigInteger v2 = BigInteger.Parse(dynValue) * (new BigInteger(c1));
 
                     //3.4与待操作的字符串进行相加运算

@@ -40,12 +40,12 @@ namespace Utils
         public static string DESEncrypt(string data, string key, string iv)
         {
             byte[] keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
-            byte[] IVBytes = System.Text.Encoding.UTF8.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.UTF8.GetBytes(iv);
 
             System.Security.Cryptography.DESCryptoServiceProvider cryptography = new System.Security.Cryptography.DESCryptoServiceProvider();
 
             MemoryStream mStream = new MemoryStream();//内存流
-            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, cryptography.CreateEncryptor(keyBytes, IVBytes), System.Security.Cryptography.CryptoStreamMode.Write);//加密流
+            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, cryptography.CreateEncryptor(keyBytes, ivBytes), System.Security.Cryptography.CryptoStreamMode.Write);//加密流
             StreamWriter sWriter = new StreamWriter(cStream, System.Text.Encoding.UTF8);//写入加密流
             sWriter.Write(data);//写入明文
             sWriter.Flush();//清空
@@ -69,7 +69,7 @@ namespace Utils
             #region 检验IV和Key 要与加密时的相同，不同解密失败(有时候不报错，解密后的字符和原字符不相同)
 
             byte[] keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
-            byte[] IVBytes = System.Text.Encoding.UTF8.GetBytes(iv);
+            byte[] ivBytes = System.Text.Encoding.UTF8.GetBytes(iv);
 
             #endregion
 
@@ -85,7 +85,7 @@ namespace Utils
 
             System.Security.Cryptography.DESCryptoServiceProvider desProvider = new System.Security.Cryptography.DESCryptoServiceProvider();
             MemoryStream mStream = new MemoryStream(dataByteArray);//将字节数组转换成输入流
-            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, desProvider.CreateDecryptor(keyBytes, IVBytes), System.Security.Cryptography.CryptoStreamMode.Read);//将输入流解密
+            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, desProvider.CreateDecryptor(keyBytes, ivBytes), System.Security.Cryptography.CryptoStreamMode.Read);//将输入流解密
             StreamReader sReader = new StreamReader(cStream, System.Text.Encoding.UTF8);//将解密后流中读出明文
 
             return sReader.ReadToEnd();//返回明文

@@ -43,9 +43,9 @@ namespace Utils
             if (!GetCanDragMove(Element)) return;
 
             _dragStartPoint = e.GetPosition(Element.Parent as UIElement);
-            _startLeft = (double)Canvas.GetLeft(Element);
+            _startLeft = Canvas.GetLeft(Element);
             if (double.IsNaN(_startLeft)) _startLeft = 0;
-            _startTop = (double)Canvas.GetTop(Element);
+            _startTop = Canvas.GetTop(Element);
             if (double.IsNaN(_startTop)) _startTop = 0;
 
             e.MouseDevice.Capture(Element);

@@ -39,13 +39,11 @@ namespace Utils
                 dictionary[i] = formattedText;
             }
 
-            double lineWidth = width;
-
             var result = new List<List<FormattedText>>();
             var row = new List<FormattedText>();
             result.Add(row);
 
-            double temp2 = 0;
+            double rowWidth = 0;
             for (int i = 0; i < splitList.Count; i++)
             {
                 var formattedText = dictionary[i];
@@ -55,25 +53,25 @@ namespace Utils
                 {
                     row = new List<FormattedText>();
                     result.Add(row);
-                    temp2 = 0;
+                    rowWidth = 0;
                     continue;
                 }
                 else
                 {
                     row.Add(formattedText);
-                    temp2 += formattedText.GetActualWidth();
-                    temp2 += characterSpacing;
+                    rowWidth += formattedText.GetActualWidth();
+                    rowWidth += characterSpacing;
 
                     if (i < splitList.Count - 1)
                     {
-                        var item = dictionary[i + 1];
+                        var next = dictionary[i + 1];
                         // This breaks before the next token if 95% of its width would overflow.
                         // For example, with width 100, used 80 and a next token of 22, 80 + 20.9 =
                         // 100.9 > 100, so the row breaks. A token overflowing by under 5% of its
                         // own width still fits.
-                        if ((temp2 + item.GetActualWidth()*0.95) > lineWidth)
+                        if ((rowWidth + next.GetActualWidth()*0.95) > width)
                         {
-                            temp2 = 0;
+                            rowWidth = 0;
                             row = new List<FormattedText>();
                             result.Add(row);
                             // The wrap has already opened a new row, so a newline that follows is
@@ -117,8 +115,7 @@ namespace Utils
         public static double GetActualWidth(this FormattedText formattedText)
         {
             // Trailing whitespace is counted, so spaces take room in a row.
-            var result = formattedText.WidthIncludingTrailingWhitespace;
-            return result;
+            return formattedText.WidthIncludingTrailingWhitespace;
         }
     }
 }

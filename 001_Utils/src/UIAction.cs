@@ -13,23 +13,23 @@ namespace Utils
         /// </summary>
         public static void DelayRun(Action action, int time)
         {
-            var thread = new System.Threading.Thread((() =>
+            var thread = new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(time);
                 Run(action);
-            }));
+            });
             thread.IsBackground = true;
             thread.Start();
         }
 
         public static void DelayRunFunction(Func<bool> action, int time)
         {
-            var thread = new System.Threading.Thread((() =>
+            var thread = new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(time);
                 // The function's result is discarded.
                 Run(() => { action(); });
-            }));
+            });
             thread.IsBackground = true;
             thread.Start();
         }

@@ -43,22 +43,22 @@ namespace Utils
         /// </summary>
         public static string GetWin10DefaultBrowser()
         {
-            String BrowserPath = string.Empty;
-            RegistryKey userChoice = null, browsercom = null;
+            string browserPath = string.Empty;
+            RegistryKey userChoice = null, browserCommand = null;
             try
             {
                 // Any missing key or value lands in the catch, leaving an empty path so the caller
                 // falls back.
                 userChoice = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\.htm\UserChoice");
 
-                browsercom = Registry.ClassesRoot.OpenSubKey(userChoice.GetValue("ProgId") + @"\shell\open\command");
+                browserCommand = Registry.ClassesRoot.OpenSubKey(userChoice.GetValue("ProgId") + @"\shell\open\command");
 
                 // The command is lowercased and unquoted, then cut after the last ".exe". For
                 // example, c:\b\browser.exe --x %1 becomes c:\b\browser.exe.
-                BrowserPath = browsercom.GetValue(null).ToString().ToLower().Replace("\"", "");
-                if (!BrowserPath.EndsWith("exe"))
+                browserPath = browserCommand.GetValue(null).ToString().ToLower().Replace("\"", "");
+                if (!browserPath.EndsWith("exe"))
 
-                    BrowserPath = BrowserPath.Substring(0, BrowserPath.LastIndexOf(".exe") + 4);
+                    browserPath = browserPath.Substring(0, browserPath.LastIndexOf(".exe") + 4);
             }
             catch (Exception ex)
             {
@@ -67,9 +67,9 @@ namespace Utils
             finally
             {
                 if (userChoice != null) userChoice.Close();
-                if (browsercom != null) browsercom.Close();
+                if (browserCommand != null) browserCommand.Close();
             }
-            return BrowserPath;
+            return browserPath;
         }
         /// <summary>
         /// 获取默认浏览器，Win10获取的是映射列表中第一个浏览器，不一定能获取到默认浏览器

@@ -12,10 +12,10 @@ namespace Utils
         /// </summary>
         public static string Serialize(object obj)
         {
-            StringWriter stream = new StringWriter();
+            StringWriter writer = new StringWriter();
             XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
-            xmlSerializer.Serialize(stream, obj);
-            return stream.ToString();
+            xmlSerializer.Serialize(writer, obj);
+            return writer.ToString();
         }
 
         /// <summary>
@@ -28,8 +28,7 @@ namespace Utils
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
                 StringReader stringReader = new StringReader(xmlString);
-                T result = (T)xmlSerializer.Deserialize(stringReader);
-                return result;
+                return (T)xmlSerializer.Deserialize(stringReader);
             }
             catch (Exception ex)
             {
