@@ -89,7 +89,7 @@ namespace WPF.Controls
             var ctl = sender as CustomTextBlock;
             // Print view switches to aliased text, and DrawText then rebuilds every piece through
             // GetRenderFormattedText.
-            if (ctl.IsPrintView != false)
+            if (ctl.IsPrintView)
             {
                 TextOptions.SetTextRenderingMode(ctl, TextRenderingMode.Aliased);
                 ctl.InvalidateVisual();
@@ -333,44 +333,42 @@ namespace WPF.Controls
                                 }
                             }
 
-                            double top = 0;
-                            top += this.Padding.Top;
+                            double top = this.Padding.Top;
 
 
-                            double totalactualWidth = formattedTexts.Sum(f => f.GetActualWidth());
+                            double totalActualWidth = formattedTexts.Sum(f => f.GetActualWidth());
                             // Justification applies only when all pieces fit on one line. Leftover
                             // width is shared equally between the gaps: width 100 with four pieces
                             // totalling 70 gives three gaps of 10. Otherwise the text falls
                             // through to Render, which wraps it like left alignment with zero
                             // character spacing.
-                            if (totalactualWidth < width)
+                            if (totalActualWidth < width)
                             {
                                 //除以0全为nan
-                                double spacingWidth = (width - totalactualWidth) / (texts.Count - 1);
-                                var tmp = formattedTexts[0];
+                                double spacingWidth = (width - totalActualWidth) / (texts.Count - 1);
+                                var first = formattedTexts[0];
 
                                 // When layout gave zero height, RenderSize is set to one line plus
                                 // vertical padding.
                                 if (this.ActualHeight == 0)
                                 {
-                                    var actHight = this.Padding.Top + this.Padding.Bottom + tmp.Height;
-                                    this.RenderSize = new Size(this.ActualWidth, actHight);
+                                    var renderHeight = this.Padding.Top + this.Padding.Bottom + first.Height;
+                                    this.RenderSize = new Size(this.ActualWidth, renderHeight);
 
                                 }
 
                                 double left = this.Padding.Left;
-                                DrawText(drawingContext, typeface, tmp, new Point(left, top));
-                                FormattedText lastformattedtext = tmp;
-                                left += tmp.GetActualWidth();
+                                DrawText(drawingContext, typeface, first, new Point(left, top));
+                                left += first.GetActualWidth();
                                 for (int i = 1; i < formattedTexts.Count; i++)
                                 {
-                                    var temp = formattedTexts[i];
+                                    var formattedText = formattedTexts[i];
                                     left += spacingWidth;
-                                    DrawText(drawingContext, typeface, temp, new Point(left, top));
-                                    left += temp.GetActualWidth();
+                                    DrawText(drawingContext, typeface, formattedText, new Point(left, top));
+                                    left += formattedText.GetActualWidth();
                                 }
 
-                                double underlinepos = tmp.Baseline - typeface.UnderlinePosition * FontSize;
+                                double underlinepos = first.Baseline - typeface.UnderlinePosition * FontSize;
 
                                 if (this.TextDecorations != null)
                                 {
@@ -380,7 +378,7 @@ namespace WPF.Controls
                                     var right1 = ActualWidth - Padding.Right;
 
                                     var isUnderLine = false;
-                                    var isDeleteLine = false;
+                                    var isStrikethrough = false;
 
                                     if (TextDecorations != null)
                                     {
@@ -388,7 +386,7 @@ namespace WPF.Controls
                                         {
                                             if (t1.Location == System.Windows.TextDecorationLocation.Strikethrough)
                                             {
-                                                isDeleteLine = true;
+                                                isStrikethrough = true;
                                                 continue;
                                             }
                                             if (t1.Location == System.Windows.TextDecorationLocation.Underline)
@@ -399,7 +397,7 @@ namespace WPF.Controls
                                         }
                                     }
 
-                                    if (isDeleteLine)
+                                    if (isStrikethrough)
                                     {
                                         // Strike-through sits halfway down the tallest piece.
                                         double top1 = top + maxHeight / 2;
@@ -409,13 +407,13 @@ namespace WPF.Controls
 
                                     if (isUnderLine)
                                     {
-                                        var pheret = GetPenThickness(typeface.UnderlineThickness * FontSize);
+                                        var penThickness = GetPenThickness(typeface.UnderlineThickness * FontSize);
                                         // One pen thickness is added, so the line is drawn that
                                         // much below the computed position. A thickness of 0.05 at
                                         // size 16 moves it down 0.8.
-                                        var top1 = top + underlinepos + pheret;
+                                        var top1 = top + underlinepos + penThickness;
 
-                                        Pen pen = new Pen(Foreground, pheret);
+                                        Pen pen = new Pen(Foreground, penThickness);
                                         drawingContext.DrawLine(pen, new Point(left1, top1), new Point(right1, top1));
                                     }
                                 }
@@ -477,12 +475,10 @@ namespace WPF.Controls
                         // plus vertical padding, and at least 1. Three rows of 20 with spacing 4
                         // and padding 2 and 2 give 60 + 8 + 4 = 72.
                         double tHeight = items.Sum(r => r.First().Height) + (items.Count - 1) * LineSpacing + Padding.Top + Padding.Bottom;
-                        if (tHeight < 1)
-                            tHeight = 1;
+                        if (tHeight < MinAutoHeight)
+                            tHeight = MinAutoHeight;
 
-                        var w = this.GetWidth(items);
-
-                        double width = w + Padding.Left + Padding.Right;
+                        double width = this.GetWidth(items) + Padding.Left + Padding.Right;
 
                         // Width never exceeds the constraint. Infinite, NaN or negative results
                         // become 0, so the returned size is always finite.
@@ -554,8 +550,8 @@ namespace WPF.Controls
                         items = items.Where(t => t.Count > 0).ToList();
 
                         double tHeight = items.Sum(r => r.First().Height) + (items.Count - 1) * LineSpacing + Padding.Top + Padding.Bottom;
-                        if (tHeight < 1)
-                            tHeight = 1;
+                        if (tHeight < MinAutoHeight)
+                            tHeight = MinAutoHeight;
                         return tHeight;
                     }
                     return 0;
@@ -587,8 +583,7 @@ namespace WPF.Controls
                     width = rowWidth;
                 }
             }
-            var r = Math.Ceiling(width);
-            return r;
+            return Math.Ceiling(width);
         }
 
         /// <summary>
@@ -603,8 +598,7 @@ namespace WPF.Controls
             var t = this.Text;
             // Null text draws nothing beyond the background OnRender already painted.
             if (t == null) return;
-            List<string> textList = t.SplitToStringList();
-            var havedeleteline = false;
+            var haveStrikethrough = false;
             var haveUnderline = false;
             if (TextDecorations != null)
             {
@@ -612,7 +606,7 @@ namespace WPF.Controls
                 {
                     if (t1.Location == TextDecorationLocation.Strikethrough)
                     {
-                        havedeleteline = true;
+                        haveStrikethrough = true;
                         continue;
                     }
                     if (t1.Location == TextDecorationLocation.Underline)
@@ -622,22 +616,11 @@ namespace WPF.Controls
                     }
                 }
             }
-            Dictionary<int, FormattedText> _charFormattedText = new Dictionary<int, FormattedText>();
-
-            for (int i = 0; i < textList.Count; i++)
-            {
-                var _renderChar = textList[i];
-                FormattedText formattedText = GetFormattedText(_renderChar, typeface, textFormattingMode);
-                double charheight = formattedText.LineHeight;
-                _charFormattedText[i] = formattedText;
-            }
-
             // Rows are broken against the width inside the padding.
             double width = this.ActualWidth - Padding.Left - Padding.Right;
 
-            var isPrintView = TextOptions.GetTextFormattingMode(this);
             var rows = TextUtil.GetRows(width, t, this.FontFamily, FontSize, ActualCharacterSpacing, this.Foreground,
-                 this.FontStyle, this.FontWeight, this.FontStretch, isPrintView);
+                 this.FontStyle, this.FontWeight, this.FontStretch, textFormattingMode);
 
             double heightTop = Padding.Top;
 
@@ -704,7 +687,7 @@ namespace WPF.Controls
 
 
                 // Here decorations span only this row's startX to endX.
-                if (havedeleteline)
+                if (haveStrikethrough)
                 {
                     double top = heightTop + rowHeight / 2;
                     Pen pen = new Pen(Foreground, GetPenThickness(typeface.StrikethroughThickness * FontSize));
@@ -714,10 +697,10 @@ namespace WPF.Controls
                 if (haveUnderline)
                 {
 
-                    var pheret = GetPenThickness(typeface.UnderlineThickness * FontSize);
-                    var top = heightTop + underlinepos + pheret;
+                    var penThickness = GetPenThickness(typeface.UnderlineThickness * FontSize);
+                    var top = heightTop + underlinepos + penThickness;
 
-                    Pen pen = new Pen(Foreground, pheret);
+                    Pen pen = new Pen(Foreground, penThickness);
                     drawingContext.DrawLine(pen, new Point(startX, top), new Point(endX, top));
                 }
                 // Rows advance by row height plus LineSpacing. No spacing is added above the first

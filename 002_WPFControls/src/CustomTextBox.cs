@@ -160,8 +160,6 @@ namespace WPF.Controls
         /// </summary>
         private void MoveCustomCaret()
         {
-            var textSize = this.RenderSize;
-            double actualHeight = this.ActualHeight;
             var rect = GetRectFromCharacterIndex(this.CaretIndex);
             var point = rect.Location;
             // Infinite coordinates, as in Rect.Empty, are skipped, so the caret keeps its last

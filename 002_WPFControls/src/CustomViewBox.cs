@@ -290,9 +290,8 @@ namespace WPF.Controls
                     index = _scales.Count - 1;
 
                 this.Scale = _scales[index];
-                var scale = this.Scale;
 
-                if (oldScale != scale)
+                if (oldScale != this.Scale)
                 {
                     //判断鼠标滚轮的时候光标是否是落在的image对象上
                     Rect imageBounds = new Rect(0, 0, oldWidth, oldHeight);
@@ -304,11 +303,11 @@ namespace WPF.Controls
                         var mpOnControlX = mpOnScale.X / oldWidth;
                         var mpOnControlY = mpOnScale.Y / oldHeight;
                         // 计算当width之后实际的坐标偏置
-                        var moveWithX = this.Width * mpOnControlX;
-                        var moveHeightY = this.Height * mpOnControlY;
+                        var offsetX = this.Width * mpOnControlX;
+                        var offsetY = this.Height * mpOnControlY;
                         //critical code
-                        var left = mpOnCanvas.X - moveWithX;
-                        var top = mpOnCanvas.Y - moveHeightY;
+                        var left = mpOnCanvas.X - offsetX;
+                        var top = mpOnCanvas.Y - offsetY;
                         Canvas.SetLeft(this, left);
                         Canvas.SetTop(this, top);
                         //end

@@ -25,10 +25,10 @@ namespace WPF.Controls
             this.LostFocus += NullableDecimalBox_LostFocus;
             // Runs on left button release; selecting all lets the next keystroke replace the whole
             // number.
-            this.PreviewMouseLeftButtonUp += NullableDecimalBox_MouseLeftButtonDown;
+            this.PreviewMouseLeftButtonUp += NullableDecimalBox_PreviewMouseLeftButtonUp;
         }
 
-        private void NullableDecimalBox_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void NullableDecimalBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // With no template part of that name, nothing is selected.
             TextBox tb = this.Template.FindName("_textBox", this) as TextBox;
@@ -66,7 +66,7 @@ namespace WPF.Controls
             }
             // Text is always rewritten from Value, so invalid or out-of-range text is dropped.
             // With no default, it shows the last valid Value. A null Value gives an empty string.
-            this.Text = (this.Value.ToString());
+            this.Text = this.Value.ToString();
         }
         #region DependencyProperties
         /// <summary>
@@ -585,11 +585,11 @@ namespace WPF.Controls
 
                 if (type == "-")
                 {
-                    newValue -= (double)Increment;
+                    newValue -= Increment;
                 }
                 else
                 {
-                    newValue += (double)Increment;
+                    newValue += Increment;
                 }
 
                 if (MaxValue.HasValue && newValue > MaxValue)
@@ -604,7 +604,7 @@ namespace WPF.Controls
 
                 // Goes through the Value setter, so ValueChanged fires even when the clamp leaves
                 // the value unchanged.
-                Value = (double)newValue;
+                Value = newValue;
             }           
         }
     }

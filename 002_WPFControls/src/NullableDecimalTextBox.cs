@@ -39,7 +39,7 @@ namespace WPF.Controls
             // Pasted text goes through the same checks as typed text; non-string data is always
             // refused.
             DataObject.AddPastingHandler(this, OnPasting);
-            PreviewMouseLeftButtonUp += NullableDecimalTextBox_MouseLeftButtonDown;
+            PreviewMouseLeftButtonUp += NullableDecimalTextBox_PreviewMouseLeftButtonUp;
             TextChanged += NullableDecimalTextBox_TextChanged;
         }
 
@@ -48,7 +48,7 @@ namespace WPF.Controls
             OnTextChanged();
         }
 
-        private void NullableDecimalTextBox_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void NullableDecimalTextBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Selecting after a short delay lets the mouse-up finish placing the caret first,
             // otherwise the click would clear the selection again.
@@ -176,19 +176,19 @@ namespace WPF.Controls
         public bool ShowErrorTip { get { return (bool)GetValue(ShowErrorTipProperty); } set { SetCurrentValue(ShowErrorTipProperty, value); } }
         private static void OnValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            var nullableDecimalBox = sender as NullableDecimalTextBox;
+            var textBox = sender as NullableDecimalTextBox;
             try
             {
-                if (nullableDecimalBox.CheckAccess())
+                if (textBox.CheckAccess())
                 {
-                    nullableDecimalBox.OnValueChanged(args);
+                    textBox.OnValueChanged(args);
                 }
                 else
                 {
                     Utils.LogUtil.Info("跨线程改变控件属性");
-                    nullableDecimalBox.Dispatcher.Invoke(new Action(() =>
+                    textBox.Dispatcher.Invoke(new Action(() =>
                     {
-                        nullableDecimalBox.OnValueChanged(args);
+                        textBox.OnValueChanged(args);
                     }));
                 }
             }
@@ -364,27 +364,26 @@ namespace WPF.Controls
                 return false;
             }
 
-            string str = text;
             // Appending "0" lets partial input such as "-" or "5e" pass the parse while still
-            // being typed; result2 stays 0 in that case, so the range checks below treat such text
+            // being typed; value stays 0 in that case, so the range checks below treat such text
             // as zero.
-            string temp = text + "0";
-            double result = 0, result2 = 0;
+            string paddedText = text + "0";
+            double paddedValue = 0, value = 0;
             //判断小数点是否正确
-            if (!double.TryParse(str, out result2) && !double.TryParse(temp, out result))
+            if (!double.TryParse(text, out value) && !double.TryParse(paddedText, out paddedValue))
             {
                 return false;
             }
 
             //判断值的大小
-            if (MaxValue != null && result2 > MaxValue.Value)
+            if (MaxValue != null && value > MaxValue.Value)
                 return false;
 
-            if (MinValue != null && MinValue.Value > 0 && result2 < 0)
+            if (MinValue != null && MinValue.Value > 0 && value < 0)
                 return false;
-            if (MinValue != null && MinValue.Value < 0 && result2 < MinValue.Value)
+            if (MinValue != null && MinValue.Value < 0 && value < MinValue.Value)
                 return false;
-            if (MinValue != null && MinValue.Value == 0 && result2 < 0)
+            if (MinValue != null && MinValue.Value == 0 && value < 0)
                 return false;
             // With a minimum of zero or more, a minus sign is refused even before any digit
             // follows.

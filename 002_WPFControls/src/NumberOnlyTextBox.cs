@@ -44,12 +44,11 @@ namespace WPF.Controls
             base.OnPreviewTextInput(e);
         }
 
-        private bool IsValidText(string textr)
+        private bool IsValidText(string text)
         {
             // Empty text counts as valid so pasting or deleting to empty is allowed.
-            if (textr == null || textr == "") return true;
-            string str = textr;
-            foreach (var c in str)
+            if (text == null || text == "") return true;
+            foreach (var c in text)
             {
                 if (c < '0' || c > '9')
                     return false;

@@ -209,11 +209,11 @@ namespace WPF.Controls
             // px.
             if (n <= 1)
             {
-                longunit = 5 * (long)Math.Ceiling((double)unit / n);
+                longunit = 5 * (long)Math.Ceiling(unit / n);
             }
             else
             {
-                longunit = (long)Math.Ceiling((double)(5 * unit) / n);
+                longunit = (long)Math.Ceiling(5 * unit / n);
             }
  
             double interval = n * longunit;
@@ -221,7 +221,7 @@ namespace WPF.Controls
             // tick 9/20 and the rest 5/20. At 36 they are 32.4, 16.2 and 9.
             double singleLength = this.RulerHeight * 2 / 20;
             double halfLength = this.RulerHeight * 11 / 20;
-            double quaterLength = this.RulerHeight * 15 / 20;
+            double quarterLength = this.RulerHeight * 15 / 20;
             double textMarginTop = this.RulerHeight * 1d / 40;
             double textMarginLeft = 3d;
 
@@ -259,7 +259,7 @@ namespace WPF.Controls
                     }
                     else
                     {
-                        drawingContext.DrawLine(pen, new Point(x, quaterLength), new Point(x, RulerHeight));
+                        drawingContext.DrawLine(pen, new Point(x, quarterLength), new Point(x, RulerHeight));
                     }
                     x += interval;
                     start++;
@@ -294,7 +294,7 @@ namespace WPF.Controls
                     }
                     else
                     {
-                        drawingContext.DrawLine(pen, new Point(quaterLength, y), new Point(RulerHeight, y));
+                        drawingContext.DrawLine(pen, new Point(quarterLength, y), new Point(RulerHeight, y));
                     }
                     y += interval;
                     start++;

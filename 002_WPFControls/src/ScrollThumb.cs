@@ -138,7 +138,6 @@ namespace WPF.Controls
         public void OnDragMove()
         {
             var parent = this.Parent as FrameworkElement;
-            var targetParent = Target.Parent as FrameworkElement;
 
             _isUpdateByScrollThumb = true;
 
@@ -150,9 +149,9 @@ namespace WPF.Controls
             {
                 double y = Canvas.GetTop(this);
                 double parentHeight = parent.ActualHeight;
-                double newTopViewportLocationRatio = y * Target.VirtualHeight / parentHeight;
+                double newVerticalOffset = y * Target.VirtualHeight / parentHeight;
 
-                Target.VerticalOffset = newTopViewportLocationRatio;
+                Target.VerticalOffset = newVerticalOffset;
             }
 
             _isUpdateByScrollThumb = false;
