@@ -104,11 +104,11 @@ namespace Norlenex.Symbols
             }
             else if (Format == "0.0-99.0")
             {
-                return IsValidDobuleChar(text, 1);
+                return IsValidDoubleText(text, 1);
             }
             else if (Format == "0.00-99.00")
             {
-                return IsValidDobuleChar(text, 2);
+                return IsValidDoubleText(text, 2);
             }
             else // "a-z"
             {
@@ -124,7 +124,7 @@ namespace Norlenex.Symbols
         /// Accepts digits with one '.' at most, not in first place, and no more than
         /// decimalPartCount digits after it. The value must be at least 0 and below 100.
         /// </summary>
-        private bool IsValidDobuleChar(string text, int decimalPartCount = 2)
+        private bool IsValidDoubleText(string text, int decimalPartCount = 2)
         {
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -141,12 +141,12 @@ namespace Norlenex.Symbols
 
             if (text.StartsWith(".") || text.Count(c => c == '.') > 1) return false;
 
-            string newTExt = text;
-            if (newTExt.EndsWith("."))
+            string newText = text;
+            if (newText.EndsWith("."))
             {
                 // A trailing '.' is completed to ".0" so a partly typed "12." still parses and
                 // passes.
-                newTExt += "0";
+                newText += "0";
             }
             if (text.Contains("."))
             {
@@ -156,7 +156,7 @@ namespace Norlenex.Symbols
             }
 
             double num = 0d;
-            if (double.TryParse(newTExt, out num))
+            if (double.TryParse(newText, out num))
             {
                 if (num >= 0d && num < 100d)
                 {

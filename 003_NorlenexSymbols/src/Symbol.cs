@@ -33,7 +33,7 @@ namespace Norlenex.Symbols
                         }
                         // The lower bound of the format sets the padded width: "000-999" pads to
                         // three digits, and "0-999" does not pad.
-                        string formatMax = format.Split('-')[0];
+                        string formatMin = format.Split('-')[0];
                         if (format == "0.0-99.0")
                         {
                             // Decimal formats step by 0.1 or 0.01 per page: start 1.5 on page 3
@@ -46,15 +46,15 @@ namespace Norlenex.Symbols
                         }
                         // Integer serials step by one per page: start 7 on page 5 with format
                         // "000-999" gives "012".
-                        string startStrTemp = (startNum + pageIndex.Value).ToString();
-                        if (startStrTemp.Length < formatMax.Length)
+                        string serialText = (startNum + pageIndex.Value).ToString();
+                        if (serialText.Length < formatMin.Length)
                         {
-                            for (int i = formatMax.Length - startStrTemp.Length; i > 0; i--)
+                            for (int i = formatMin.Length - serialText.Length; i > 0; i--)
                             {
-                                startStrTemp = "0" + startStrTemp;
+                                serialText = "0" + serialText;
                             }
                         }
-                        return startStrTemp;
+                        return serialText;
                     }
                     else
                     {
@@ -87,21 +87,21 @@ namespace Norlenex.Symbols
                 {
                     format = strs[2];
                 }
-                string formatMax = format.Split('-')[0];
+                string formatMin = format.Split('-')[0];
                 double startNum;
                 if (double.TryParse(startStr, out startNum))
                 {
                     // For numeric serials, the second Data part, padded to the format width, is
                     // returned instead of the start.
-                    string startStrTemp = strs[1];
-                    if (startStrTemp.Length < formatMax.Length)
+                    string endStr = strs[1];
+                    if (endStr.Length < formatMin.Length)
                     {
-                        for (int i = formatMax.Length - startStrTemp.Length; i > 0; i--)
+                        for (int i = formatMin.Length - endStr.Length; i > 0; i--)
                         {
-                            startStrTemp = "0" + startStrTemp;
+                            endStr = "0" + endStr;
                         }
                     }
-                    return startStrTemp;
+                    return endStr;
                 }
                 else
                 {

@@ -107,13 +107,13 @@ namespace Norlenex.Symbols
             // Takes UseSmallFontSize from two levels up the editor's own logical tree, read again
             // each time the editor is loaded, so the editor must sit inside a parent whose parent
             // exposes that property; otherwise the default true stays.
-            System.Windows.Data.Binding bind1 = new System.Windows.Data.Binding()
+            System.Windows.Data.Binding useSmallFontSizeBinding = new System.Windows.Data.Binding()
             {
                 Path = new System.Windows.PropertyPath("Parent.Parent.UseSmallFontSize"),
                 RelativeSource = System.Windows.Data.RelativeSource.Self,
                 Mode = System.Windows.Data.BindingMode.OneWay
             };
-            this.SetBinding(UseSmallFontSizeProperty, bind1);
+            this.SetBinding(UseSmallFontSizeProperty, useSmallFontSizeBinding);
             _checkTextLengthWorker = new LazyBackgroundWorker(CheckTextLength);
             IsTabStop = true;
             AcceptsReturn = false;
@@ -128,7 +128,7 @@ namespace Norlenex.Symbols
 
             PreviewTextInput += new TextCompositionEventHandler(SymbolsEditor_PreviewTextInput);
             PreviewKeyDown += new KeyEventHandler(SymbolsEditor_PreviewKeyDown);
-            DataContextChanged += new DependencyPropertyChangedEventHandler(SymbolsTool_DataContextChanged);
+            DataContextChanged += new DependencyPropertyChangedEventHandler(SymbolsEditor_DataContextChanged);
             KeyUp += new KeyEventHandler(SymbolsEditor_KeyUp);
             PreviewMouseUp += new MouseButtonEventHandler(SymbolsEditor_PreviewMouseUp);
             _editors.Add(this);
@@ -369,8 +369,7 @@ namespace Norlenex.Symbols
 
             };
             viewer.RefreshLayout();
-            var width = viewer.GetDesireSize().Width;
-            return width;
+            return viewer.GetDesireSize().Width;
         }
 
         double GetTextPixLength(string text,bool isSerialNumberEnabled)
@@ -404,8 +403,7 @@ namespace Norlenex.Symbols
                 TextDirection = VirtualTextDirection
             };
             viewer.RefreshLayout();
-            var width = viewer.GetDesireSize().Width;
-            return width;
+            return viewer.GetDesireSize().Width;
         }
 
         private static void OnIsSelectedChanged(object sender, DependencyPropertyChangedEventArgs args)
@@ -427,7 +425,7 @@ namespace Norlenex.Symbols
         /// before adding keeps one handler if the same view model is set again. The delayed check
         /// warns when bound text is already too long.
         /// </summary>
-        void SymbolsTool_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        void SymbolsEditor_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ISymbolEditorVM editorVM = e.OldValue as ISymbolEditorVM;
             if (editorVM != null)
@@ -465,9 +463,9 @@ namespace Norlenex.Symbols
         /// estimate adds one character spacing, e.g. 300 + 12 + 1 = 313 against a limit of 310 is
         /// rejected.
         /// </summary>
-        protected virtual TextPointer InsertSymbol(List<Symbol> currentSymbols, Symbol symbol, TextPointer textPointer,bool CheckLength = false)
+        protected virtual TextPointer InsertSymbol(List<Symbol> currentSymbols, Symbol symbol, TextPointer textPointer,bool checkLength = false)
         {
-            if (CheckLength && MaxContentLength != null)
+            if (checkLength && MaxContentLength != null)
             {
                 var expectLength = GetTextPixLength(currentSymbols) + GetTextPixLength(symbol) + VirtualCharspacing;
 
@@ -525,8 +523,8 @@ namespace Norlenex.Symbols
                 var supScriptImageSize = 24;
                 var imageSource = SymbolsManager.GetImageSource(symbol, supScriptImageSize);
                 var image = new System.Windows.Controls.Image() { Source = imageSource,Stretch = Stretch.None };
-                var grid = new Border() { Width = imageSource.PixelWidth + 2, Height = 20 };
-                grid.Child = image;
+                var border = new Border() { Width = imageSource.PixelWidth + 2, Height = 20 };
+                border.Child = image;
                 if (symbol.SymbolType == SymbolType.Subscript)
                 {
                     image.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
@@ -536,7 +534,7 @@ namespace Norlenex.Symbols
                     image.Margin = new Thickness(0, 2, 0, 0);
                     image.VerticalAlignment = System.Windows.VerticalAlignment.Top;
                 }
-                var container = new InlineUIContainer(grid, textPointer);
+                var container = new InlineUIContainer(border, textPointer);
                 container.Tag = symbol;
                 textPointer = container.ContentEnd;
             }
@@ -666,8 +664,8 @@ namespace Norlenex.Symbols
         /// </summary>
         protected virtual void OnCopying(object sender, DataObjectCopyingEventArgs args)
         {
-            var sb = new StringBuilder();
-            var sb1 = new StringBuilder();
+            var symbolText = new StringBuilder();
+            var plainText = new StringBuilder();
             var paragraph = Document.Blocks.FirstBlock as Paragraph;
             if (paragraph == null)
                 return;
@@ -691,21 +689,21 @@ namespace Norlenex.Symbols
                 {
                     var ic = inline as InlineUIContainer;
                     var symbol = ic.Tag as Symbol;
-                    sb.Append(symbol.GetText());
+                    symbolText.Append(symbol.GetText());
                     if (symbol.SymbolType == SymbolType.Text)
                     {
-                        sb1.Append(symbol.Data);
+                        plainText.Append(symbol.Data);
                     }
                 }
                 else if (inline is Run)
                 {
                     var run = inline as Run;
-                    sb.Append(run.Text);
-                    sb1.Append(run.Text);
+                    symbolText.Append(run.Text);
+                    plainText.Append(run.Text);
                 }
             }
-            args.DataObject.SetData(NorlenexTubeTextFormat, sb.ToString());
-            args.DataObject.SetData(DataFormats.UnicodeText, sb1.ToString());
+            args.DataObject.SetData(NorlenexTubeTextFormat, symbolText.ToString());
+            args.DataObject.SetData(DataFormats.UnicodeText, plainText.ToString());
             args.Handled = true;
         }
 
@@ -716,22 +714,22 @@ namespace Norlenex.Symbols
 
             // Prefers the private format, then Unicode, then ANSI text. Whitespace-only content
             // inserts nothing, but the default paste is still cancelled.
-            string td = "";
+            string text = "";
             if (formats.Contains(NorlenexTubeTextFormat))
-                td = args.DataObject.GetData(NorlenexTubeTextFormat) as string;
+                text = args.DataObject.GetData(NorlenexTubeTextFormat) as string;
             else if (formats.Contains(DataFormats.UnicodeText))
             {
-                td = args.DataObject.GetData(DataFormats.UnicodeText) as string;
+                text = args.DataObject.GetData(DataFormats.UnicodeText) as string;
             }
             else if (formats.Contains(DataFormats.Text))
-                td = args.DataObject.GetData(DataFormats.Text) as string;
-            if (!String.IsNullOrWhiteSpace(td))
+                text = args.DataObject.GetData(DataFormats.Text) as string;
+            if (!String.IsNullOrWhiteSpace(text))
             {
                 if (Selection != null)
                 {
                     Selection.Text = "";
                 }
-                InputText(td, Selection.End);
+                InputText(text, Selection.End);
             }
             args.Handled = true;
             args.CancelCommand();

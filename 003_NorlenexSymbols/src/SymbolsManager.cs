@@ -162,7 +162,7 @@ namespace Norlenex.Symbols
             if (symbol.SymbolType == SymbolType.SerialNumber)
             {
                 // One fixed image serves every size and every range.
-                var uri = new Uri(string.Format("pack://application:,,,/Norlenex.Symbols;component/Themes/Images/Symbols/SerialNumber.png", size, symbol.SymbolType, symbol.Data), UriKind.RelativeOrAbsolute);
+                var uri = new Uri("pack://application:,,,/Norlenex.Symbols;component/Themes/Images/Symbols/SerialNumber.png", UriKind.RelativeOrAbsolute);
                 return new BitmapImage(uri);
             }
 
@@ -175,8 +175,8 @@ namespace Norlenex.Symbols
 
                 if (!File.Exists(filePath))
                 {
-                    var filePath2 = GetCustomImageFilePath(symbol);
-                    using (var bitmap = Utils.ImageUtil.GetBitmap(filePath2))
+                    var originalFilePath = GetCustomImageFilePath(symbol);
+                    using (var bitmap = Utils.ImageUtil.GetBitmap(originalFilePath))
                     using (var scaledBitmap = ScaleBitmap(bitmap, size))
                     {
                         scaledBitmap.Save(filePath);
@@ -188,7 +188,7 @@ namespace Norlenex.Symbols
 
             if (symbol.SymbolType == SymbolType.BarCode)
             {
-                var barCodeViewModel = new BarCodeViewModel((Symbol)symbol as BarCode);
+                var barCodeViewModel = new BarCodeViewModel(symbol as BarCode);
 
                 var view = new BarCodeView(barCodeViewModel);
                 barCodeViewModel.FontSize = GetBarCodeFontSize(size);
@@ -230,10 +230,9 @@ namespace Norlenex.Symbols
         /// </summary>
         private static Bitmap ScaleBitmap(Bitmap bitmap, int size)
         {
-            var scale = (double)size / (double)bitmap.Height;
-            var width = (int)Math.Round((double)bitmap.Width * scale);
-            var scaledBitmap = Utils.ImageUtil.Resize(bitmap, width, size);
-            return scaledBitmap;
+            var scale = (double)size / bitmap.Height;
+            var width = (int)Math.Round(bitmap.Width * scale);
+            return Utils.ImageUtil.Resize(bitmap, width, size);
         }
 
         public static string GetCustomImageFilePath(Symbol symbol, int size)
@@ -459,15 +458,15 @@ namespace Norlenex.Symbols
                             {
                                 if (args[0].Length == 1 && args[1].Length == 1)
                                 {
-                                    var start1 = args[0][0];
-                                    var end1 = args[1][0];
+                                    var startChar = args[0][0];
+                                    var endChar = args[1][0];
                                     // Mixed case such as "a=Z" fails here and then also fails the
                                     // numeric test.
-                                    if (start1 >= 'a' && start1 <= 'z' && end1 >= 'a' && end1 <= 'z')
+                                    if (startChar >= 'a' && startChar <= 'z' && endChar >= 'a' && endChar <= 'z')
                                     {
                                         isValidSymbol = true;
                                     }
-                                    else if (start1 >= 'A' && start1 <= 'Z' && end1 >= 'A' && end1 <= 'Z')
+                                    else if (startChar >= 'A' && startChar <= 'Z' && endChar >= 'A' && endChar <= 'Z')
                                     {
                                         isValidSymbol = true;
                                     }
@@ -520,8 +519,8 @@ namespace Norlenex.Symbols
                 // Text after the closing "]" is added only if at least one character follows it.
                 if (text.Length - pos2 > 1)
                 {
-                    var postTextt = text.Substring(pos2 + 1);
-                    symbols.AddRange(GetSymbols(postTextt));
+                    var postText = text.Substring(pos2 + 1);
+                    symbols.AddRange(GetSymbols(postText));
                 }
             }
             else

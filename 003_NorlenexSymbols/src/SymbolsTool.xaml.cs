@@ -89,12 +89,11 @@ namespace Norlenex.Symbols
                 var symbol = symbolVM.Model;
                 if(symbol.SymbolType == SymbolType.Emoji)
                 {
-                    var tmp = new Symbol()
+                    symbol = new Symbol()
                     {
                         SymbolType = SymbolType.Text,
                         Data = symbol.Data
                     };
-                    symbol = tmp;
                 }
                 InsertCommand.Execute(symbol);
                 CommonSymbolListViewModel.Instance.AddLatestSymbol(symbol);

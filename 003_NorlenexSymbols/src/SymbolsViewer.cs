@@ -157,16 +157,16 @@ namespace Norlenex.Symbols
             var margin = Padding;
 
             var origin = new Point();
-            var visulWidth = this.ActualWidth;
-            var visulHeight = this.ActualHeight;
-            origin.Y = margin.Top + (visulHeight - totalHeight - margin.Top - margin.Bottom) / 2;
+            var visualWidth = this.ActualWidth;
+            var visualHeight = this.ActualHeight;
+            origin.Y = margin.Top + (visualHeight - totalHeight - margin.Top - margin.Bottom) / 2;
             if(TextAlignment==TextAlignment.Center)
             {
-                origin.X = margin.Left + (visulWidth - totalWidth - margin.Left - margin.Right) / 2;
+                origin.X = margin.Left + (visualWidth - totalWidth - margin.Left - margin.Right) / 2;
             }
             else if(TextAlignment==TextAlignment.Right)
             {
-                origin.X = visulWidth-totalWidth-margin.Right;
+                origin.X = visualWidth-totalWidth-margin.Right;
             }
             else
             {
@@ -240,9 +240,7 @@ namespace Norlenex.Symbols
             if (text != null && text.Length > 1)
                 fontSize *= 0.8;
 
-            var formattedText = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Foreground, null, mode);
-
-            return formattedText;
+            return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Foreground, null, mode);
         }
 
         /// <summary>
@@ -295,15 +293,8 @@ namespace Norlenex.Symbols
                 {
                     if (symbolPosition.Symbol.SymbolType != SymbolType.BarCode)
                     {
-                        if (symbolPosition.Symbol.SymbolType == SymbolType.Superscript)
-                        {
-                            point.Y = point.Y;
-                        }
-                        else if (symbolPosition.Symbol.SymbolType == SymbolType.Subscript)
-                        {
-                            point.Y = point.Y;
-                        }
-                        else
+                        if (symbolPosition.Symbol.SymbolType != SymbolType.Superscript
+                            && symbolPosition.Symbol.SymbolType != SymbolType.Subscript)
                         {
                             point.Y = point.Y + symbolPosition.Height / 2;
                         }
@@ -565,16 +556,16 @@ namespace Norlenex.Symbols
                             break;
                         case SymbolType.Superscript:
                         case SymbolType.Subscript:
-                            var superImage = SymbolsManager.GetImageSource(s, imageSize);
+                            var scriptImage = SymbolsManager.GetImageSource(s, imageSize);
                             if (isVertical)
                             {
-                                position.Height = superImage.PixelWidth * fontScale;
-                                position.Width = superImage.PixelHeight;
+                                position.Height = scriptImage.PixelWidth * fontScale;
+                                position.Width = scriptImage.PixelHeight;
                             }
                             else
                             {
-                                position.Width = superImage.PixelWidth * fontScale;
-                                position.Height = superImage.PixelHeight;
+                                position.Width = scriptImage.PixelWidth * fontScale;
+                                position.Height = scriptImage.PixelHeight;
                             }
 
                             // Scripts get 0.3 of their width as leading padding. In vertical mode

@@ -32,10 +32,10 @@ namespace Norlenex.Symbols.ViewModels
             this.Symbols = new ObservableCollection<Symbol>();
             this.LoadSymbols();
             // The save handler is attached after loading, so loading the file does not rewrite it.
-            this.Symbols.CollectionChanged += this.LatestSymbols_CollectionChanged;
+            this.Symbols.CollectionChanged += this.Symbols_CollectionChanged;
         }
 
-        private void LatestSymbols_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void Symbols_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.SaveLatestSymbols();
         }
@@ -90,10 +90,10 @@ namespace Norlenex.Symbols.ViewModels
             UIAction.Run(() =>
             {
                 // A symbol with the same type and Data is moved to the front, not listed twice.
-                var dbSymbol = this.Symbols.FirstOrDefault<Symbol>((s) => s.SymbolType == symbol.SymbolType && s.Data == symbol.Data);
-                if (dbSymbol != null)
+                var existingSymbol = this.Symbols.FirstOrDefault<Symbol>((s) => s.SymbolType == symbol.SymbolType && s.Data == symbol.Data);
+                if (existingSymbol != null)
                 {
-                    this.Symbols.Remove(dbSymbol);
+                    this.Symbols.Remove(existingSymbol);
                 }
 
                 this.Symbols.Insert(0, symbol);

@@ -55,7 +55,6 @@ namespace Norlenex.Symbols.ViewModels
                     _format = value;
                     OnPropertyChanged(() => Format);
 
-                    var list = _format.Split('-');
                     _start = "";
                     _end = "";
 

@@ -77,18 +77,18 @@ namespace Norlenex.Symbols.ViewModels
         {
             // Cleared first so that switching type replaces the list rather than appending to it.
             Symbols.Clear();
-            var Symbolss = SymbolsManager.GetSymbols(_selectedSymbolType);
-            foreach (var Symbol in Symbolss)
+            var symbols = SymbolsManager.GetSymbols(_selectedSymbolType);
+            foreach (var symbol in symbols)
             {
                 // The choice is made per symbol, not by the selected type, so one list (e.g.
                 // Common) can mix text and image entries.
-                if(Symbol.SymbolType == SymbolType.Emoji || Symbol.SymbolType == SymbolType.Text)
+                if(symbol.SymbolType == SymbolType.Emoji || symbol.SymbolType == SymbolType.Text)
                 {
-                    Symbols.Add(new StringSymbolViewModel(Symbol));
+                    Symbols.Add(new StringSymbolViewModel(symbol));
                 }
                 else
                 {
-                    Symbols.Add(new ImageSymbolViewModel(Symbol));
+                    Symbols.Add(new ImageSymbolViewModel(symbol));
                 }
             }
         }
