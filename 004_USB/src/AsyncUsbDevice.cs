@@ -21,7 +21,7 @@ namespace USB
         private SafeFileHandle _safeFileHandle;
         private FileStream _fileStream;
         public byte[] _buffer;
-        private bool _isOpend = false;
+        private bool _isOpened = false;
         private Thread _beginReadThread;
 
         public AsyncUsbDevice(string path)
@@ -42,7 +42,7 @@ namespace USB
         /// </summary>
         public bool Open()
         {
-            if (_isOpend)
+            if (_isOpened)
             {
                 if (_safeFileHandle.IsClosed)
                 {
@@ -55,7 +55,7 @@ namespace USB
             }//if
             // Set before the handle exists; the branches below reset it when the handle or the
             // stream cannot be made.
-            _isOpend = true;
+            _isOpened = true;
             try
             {
                 _safeFileHandle = Kernel32.CreateFile(Path, GENERIC_READ | GENERIC_WRITE, 0, 0, OPEN_EXISTING, FILE_FLAG_OVERLAPPED, 0);
@@ -88,18 +88,18 @@ namespace USB
                     _buffer = null;
                     if (_fileStream != null)
                     {
-                        _isOpend = true;
+                        _isOpened = true;
                     }
                     else
                     {
-                        _isOpend = false;
+                        _isOpened = false;
                         _safeFileHandle.Dispose();
                     }
-                    return _isOpend;
+                    return _isOpened;
                 }//if
                 else
                 {
-                    _isOpend = false;
+                    _isOpened = false;
                 }
             }//try
             catch (Exception ex)
@@ -330,7 +330,7 @@ namespace USB
         /// </summary>
         public void Dispose()
         {
-            _isOpend = false;
+            _isOpened = false;
             try
             {
                 if (_fileStream != null)

@@ -70,10 +70,7 @@ namespace USB
         /// </summary>
         internal static string GetSysErrMsg(int errCode)
         {
-            IntPtr pBuffer = IntPtr.Zero;
-            string rs = "errorCode:" + errCode.ToString();
-
-            return rs;
+            return "errorCode:" + errCode.ToString();
         }//end 
 
         /// <summary>

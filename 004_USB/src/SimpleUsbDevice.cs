@@ -20,7 +20,7 @@ namespace USB
         private const uint OPEN_EXISTING = 3;
 
 
-        private bool _isOpend = false;
+        private bool _isOpened = false;
         public SimpleUsbDevice(string path)
         {
             this.Path = path;
@@ -40,20 +40,20 @@ namespace USB
         {
             try
             {
-                if (_isOpend)
+                if (_isOpened)
                     return true;
-                _isOpend = true;
+                _isOpened = true;
                 SafeFileHandle safeFileHandle = Kernel32.CreateFile(Path, GENERIC_READ | GENERIC_WRITE, 0, 0, OPEN_EXISTING, 0, 0);
                 if (!safeFileHandle.IsInvalid)
                 {
                     this.fileHandle = safeFileHandle.DangerousGetHandle();
                     safeFileHandle.SetHandleAsInvalid();
-                    _isOpend = true;
+                    _isOpened = true;
                     return true;
                 }
                 else
                 {
-                    _isOpend = false;
+                    _isOpened = false;
                     return false;
                 }
               
@@ -78,10 +78,9 @@ namespace USB
                 {
                     return false;
                 }
-                uint num = 0u;
+                uint bytesWritten = 0u;
                 NativeOverlapped overlapped = default(NativeOverlapped);
-                bool flag = Kernel32.WriteFile(this.fileHandle, data, (uint)data.Length, out num, ref overlapped);
-                return flag;
+                return Kernel32.WriteFile(this.fileHandle, data, (uint)data.Length, out bytesWritten, ref overlapped);
             }//try
             catch (Exception ex)
             {
@@ -108,13 +107,13 @@ namespace USB
                     return null;
                 }
                 byte[] readData = new byte[1024];
-                int l = this.Read(readData, 0, readData.Length);
-                if (l <= 0)
+                int length = this.Read(readData, 0, readData.Length);
+                if (length <= 0)
                 {
                     return null;
                 }
-                byte[] outData = new byte[l];
-                for (int i = 0; i < l; i++)
+                byte[] outData = new byte[length];
+                for (int i = 0; i < length; i++)
                 {
                     outData[i] = readData[i];
                 }
@@ -147,9 +146,9 @@ namespace USB
         {
             try
             {
-                if (_isOpend)
+                if (_isOpened)
                 {
-                    _isOpend = false;
+                    _isOpened = false;
                     Kernel32.CloseHandle(this.fileHandle);
                 }
             }

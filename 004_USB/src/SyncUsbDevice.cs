@@ -21,7 +21,7 @@ namespace USB
         private SafeFileHandle _safeFileHandle;
         private FileStream _fileStream;
         public byte[] _buffer;
-        private bool _isOpend = false;
+        private bool _isOpened = false;
         private Thread _beginReadThread;
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace USB
         /// </summary>
         public bool Open()
         {
-            if (_isOpend)
+            if (_isOpened)
             {
                 if (!_safeFileHandle.IsClosed)
                 {
@@ -111,7 +111,7 @@ namespace USB
                     this.Close();
                 }//open closed
             }//if
-            _isOpend = true;
+            _isOpened = true;
             try
             {
                 // The handle is overlapped, matching isAsync true on the FileStream built below.
@@ -144,18 +144,18 @@ namespace USB
                     _buffer = null;
                     if (_fileStream != null)
                     {
-                        _isOpend = true;
+                        _isOpened = true;
                     }
                     else
                     {
-                        _isOpend = false;
+                        _isOpened = false;
                         _safeFileHandle.Dispose();
                     }
-                    return _isOpend;
+                    return _isOpened;
                 }//if
                 else
                 {
-                    _isOpend = false;
+                    _isOpened = false;
                 }
             }//try
             catch (Exception ex)
@@ -313,7 +313,7 @@ namespace USB
         /// </summary>
         public void Dispose()
         {
-            _isOpend = false;
+            _isOpened = false;
             try
             {
                 if (_fileStream != null)

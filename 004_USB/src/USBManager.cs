@@ -75,11 +75,11 @@ namespace USB
         private void GetProperties(ManagementBaseObject mobj, bool isInsert)
         {
             var lowerService = this.Service.ToLower();
-            foreach (PropertyData prpDat in mobj.Properties)
+            foreach (PropertyData propertyData in mobj.Properties)
             {
-                if (prpDat.Value is ManagementBaseObject)
+                if (propertyData.Value is ManagementBaseObject)
                 {
-                    var subObj = prpDat.Value as ManagementBaseObject;
+                    var subObj = propertyData.Value as ManagementBaseObject;
                     object deviceid = subObj.GetPropertyValue("DeviceID");
                     if (deviceid != null)
                     {

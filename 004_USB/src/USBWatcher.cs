@@ -25,9 +25,8 @@ namespace USB
         {
             try
             {
-                ManagementScope Scope;
-                Scope = new ManagementScope("root\\CIMV2");
-                Scope.Options.EnablePrivileges = true;
+                ManagementScope scope = new ManagementScope("root\\CIMV2");
+                scope.Options.EnablePrivileges = true;
                 if (usbInsertHandler != null)
                 {
                     WqlEventQuery insertQuery = new WqlEventQuery("__InstanceCreationEvent", withinInterval,

@@ -27,7 +27,7 @@ namespace USB
         [DllImport("UsbUtil.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         private static extern int Read(IntPtr handle, [MarshalAs(UnmanagedType.LPArray)] byte[] data, uint len, uint timeout);
 
-        private bool _isOpend = false;
+        private bool _isOpened = false;
         public UsbDevice_CPP(string path)
         {
             this.Path = path;
@@ -65,7 +65,7 @@ namespace USB
         {
             try
             {
-                _isOpend = false;
+                _isOpened = false;
                 if (!_safeFileHandle.IsInvalid)
                 {
                     if (!_safeFileHandle.IsClosed)
@@ -87,11 +87,11 @@ namespace USB
 
         public bool Open()
         {
-            if (_isOpend)
+            if (_isOpened)
             {
                 if (_safeFileHandle.IsClosed)
                 {
-                    _isOpend = false;
+                    _isOpened = false;
                     this.Close();
                 }
                 else
@@ -103,13 +103,13 @@ namespace USB
             {
                 _safeFileHandle = Kernel32.CreateFile(Path, GENERIC_READ | GENERIC_WRITE, 0, 0, OPEN_EXISTING, FILE_FLAG_OVERLAPPED, 0);
                 // The device counts as open only when CreateFile returned a valid handle.
-                _isOpend = !_safeFileHandle.IsInvalid;
-                return _isOpend;
+                _isOpened = !_safeFileHandle.IsInvalid;
+                return _isOpened;
             }
             catch (Exception ex)
             {
                 LogUtil.Log(ex, "");
-                _isOpend = false;
+                _isOpened = false;
             }
             return false;
         }
