@@ -29,18 +29,18 @@ namespace Tests.Usb
         [Fact]
         public void UsbManagerListsAndWatchesTheDevicesOfItsService()
         {
+            Plug("USB\\VID_1FC9&PID_0001\\1", " printertest ");
             var manager = new USBManager("PrinterTest");
             var inserted = new ConcurrentQueue<string>();
             var removed = new ConcurrentQueue<string>();
             manager.DeviceInserted += (sender, id) => inserted.Enqueue(id);
             manager.DeviceRemoved += (sender, id) => removed.Enqueue(id);
 
-            Plug("USB\\VID_1FC9&PID_0001\\1", " printertest ");
             Plug(" USB\\VID_1FC9&PID_0001\\2 ", "PRINTERTEST");
             Plug("USB\\VID_0781&PID_5567\\3", "UsbStorTest");
 
             Assert.Equal(new[] { "USB\\VID_1FC9&PID_0001\\1", "USB\\VID_1FC9&PID_0001\\2" }, manager.GetDevices().OrderBy(id => id));
-            WaitFor(inserted, "USB\\VID_1FC9&PID_0001\\1");
+            WaitFor(inserted, " USB\\VID_1FC9&PID_0001\\2 ");
 
             Win32PnPEntityTable.Unplug("USB\\VID_1FC9&PID_0001\\1");
             Win32PnPEntityTable.Unplug(" USB\\VID_1FC9&PID_0001\\2 ");
